@@ -1,0 +1,149 @@
+using System;
+using Engine;
+using Engine.FileSystem;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Engine.Renderer;
+using Engine.PhysicsSystem;
+using GameEntities;
+using GameCommon;
+using Game;
+
+namespace Core
+{
+	/// <summary>
+	/// Boost pad that pushes the player along its forward axis for one tick and shows a radial blur
+	/// while not in projection mode.
+	/// </summary>
+	public class TurboPlatform : LogicObject
+	{
+		private TurboPlatformType _type;
+		public TurboPlatformType Type { get { return _type; } }
+
+		private bool Used;
+		private bool NeedRemoveTimer;
+
+		private int RadialBlurUsed;
+		private int RadialBlurTemp;
+		private Vec3 Pos = Vec3.Zero;
+		private Quat Rot;
+		private Vec3 Sca = Vec3.Zero;
+
+		protected override void OnPostCreate2(bool loaded)
+		{
+			base.OnPostCreate2(loaded);
+
+			if (AttachedObjects.Length > 0)
+			{
+				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
+
+				attached.Collision = true;
+				attached.CollisionBody.Collision += CollisionBody_Collision;
+			}
+		}
+
+		/// <summary>
+		/// Each first contact subscribes the handler once more, so later contacts invoke it several
+		/// times; Used keeps only the first one effective.
+		/// </summary>
+		void CollisionBody_Collision(ref CollisionEvent collisionEvent)
+		{
+			if (!Used)
+			{
+				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
+
+				attached.CollisionBody.Collision += CollisionBody_Collision;
+
+				AddTimer();
+
+				Used = true;
+				NeedRemoveTimer = true;
+			}
+		}
+
+		/// <summary>
+		/// Scales the pad's world forward axis by Strength, so with Strength 5 a pad facing +X
+		/// gives (5,0,0).
+		/// </summary>
+		private Vec3 PlayerOffset()
+		{
+			MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
+
+			attached.GetGlobalTransform(out Pos, out Rot, out Sca);
+
+			Vec3 temp = Vec3.Zero;
+
+			Rot.GetForward(out temp);
+
+			return temp * Type.Strength;
+		}
+
+		protected override void OnTick()
+		{
+			base.OnTick();
+
+			// During a time warp in either direction the boost is cancelled and ticking stops.
+			if (GameSystem.LogicSystem.TimeWarp_temp | GameSystem.LogicSystem.TimeWarp_tempInverse)
+			{
+				Used = false;
+
+				RemoveTimer();
+			}
+
+			if (!GameSystem.LogicSystem.TimeWarp_temp & !GameSystem.LogicSystem.TimeWarp_tempInverse)
+			{
+				if (Used)
+				{
+					RadialBlurUsed = 0;
+
+					((MapObject)PulseShiftWindow.GetPlayerUnit()).Position += PlayerOffset();
+					((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
+
+					if (!GameSystem.LogicSystem.Projection)
+					{
+						Viewport tempViewport = RendererWorld.Instance.DefaultViewport;
+
+						// The ramp below is overwritten right after, so the blur factor ends each
+						// boost at 0.1.
+						if (RadialBlurTemp < 4)
+						{
+							if (RadialBlurTemp == 0)
+								GameCommon.RadialBlurCompositorInstance.BlurFactor = 0;
+
+							GameCommon.RadialBlurCompositorInstance.BlurFactor += 0.025f;
+							RadialBlurTemp++;
+						}
+						GameCommon.RadialBlurCompositorInstance.BlurFactor = 0.1f;
+
+						tempViewport.AddCompositor("RadialBlur");
+						tempViewport.SetCompositorEnabled("RadialBlur", true);
+					}
+
+					Used = false;
+				}
+				else if (!Used)
+				{
+					// The blur is removed on the second idle tick after the boost, together with a
+					// second velocity push.
+					RadialBlurUsed++;
+
+					// With NeedRemoveTimer never cleared, a later contact repeats this removal on
+					// its own second idle tick.
+					if (RadialBlurUsed == 2 & NeedRemoveTimer && !GameSystem.LogicSystem.Projection)
+					{
+						Viewport tempViewport = RendererWorld.Instance.DefaultViewport;
+						tempViewport.SetCompositorEnabled("RadialBlur", false);
+						tempViewport.RemoveCompositor("RadialBlur");
+
+						((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
+
+						RadialBlurTemp = 0;
+
+						RemoveTimer();
+					}
+				}
+			}
+		}
+	}
+}
