@@ -932,7 +932,7 @@ namespace Engine
 			Vec2i last = start;
 			// This keeps only the cells where the step direction changes, plus the final cell. For
 			// example, start (0,0) with path (1,0),(2,0),(2,1) keeps (2,0) and (2,1).
-			Vec2i lastDir = path[ 0 ] - start;
+			Vec2i lastDir = path[ 1 ] - start;
 			for( int n = 0; n < iCountForSimplify; n++ )
 			{
 				var cur = path[ n + 1 ];

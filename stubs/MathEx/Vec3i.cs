@@ -1,0 +1,54 @@
+// Stand-in for the engine's math library (Engine.MathEx): a 3D integer vector (batch cell keys).
+namespace Engine.MathEx
+{
+	public struct Vec3i
+	{
+		public int X;
+		public int Y;
+		public int Z;
+
+		public static readonly Vec3i Zero = new Vec3i( 0, 0, 0 );
+
+		public Vec3i( int x, int y, int z )
+		{
+			X = x;
+			Y = y;
+			Z = z;
+		}
+
+		public static Vec3i operator +( Vec3i a, Vec3i b )
+		{
+			return new Vec3i( a.X + b.X, a.Y + b.Y, a.Z + b.Z );
+		}
+
+		public static Vec3i operator -( Vec3i a, Vec3i b )
+		{
+			return new Vec3i( a.X - b.X, a.Y - b.Y, a.Z - b.Z );
+		}
+
+		public static bool operator ==( Vec3i a, Vec3i b )
+		{
+			return a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+		}
+
+		public static bool operator !=( Vec3i a, Vec3i b )
+		{
+			return !( a == b );
+		}
+
+		public override bool Equals( object obj )
+		{
+			return obj is Vec3i && this == (Vec3i)obj;
+		}
+
+		public override int GetHashCode()
+		{
+			return X ^ ( Y * 397 ) ^ ( Z * 7919 );
+		}
+
+		public override string ToString()
+		{
+			return X + " " + Y + " " + Z;
+		}
+	}
+}
