@@ -372,7 +372,7 @@ namespace Engine.MapSystem
 						Vec3 position = decorativeObject.position;
 						// Rotation maps the full ushort range onto one turn: 0 is 0 radians, and
 						// 65535 is 2*PI.
-						Mat3 rotationMatrix = Mat3.FromRotateByZ( decorativeObject.rotation * MathUtils.PI * 2.0f / (float)ushort.MaxValue );
+						Mat3 rotationMatrix = Mat3.FromRotateByZ( decorativeObject.rotation * MathFunctions.PI * 2.0f / (float)ushort.MaxValue );
 						// Scale maps the full ushort range linearly onto ScaleRange: 0 gives
 						// Minimum, and 65535 gives Minimum + Size(). With a range of 0.8 to 1.2, a
 						// value of 32768 gives about 1.0.

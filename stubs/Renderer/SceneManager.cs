@@ -3,6 +3,7 @@
 // AddToRenderQueue and keeping the objects that stay in the queue.
 using System;
 using System.Collections.Generic;
+using Engine.MapSystem;
 using Engine.MathEx;
 
 namespace Engine.Renderer
@@ -118,14 +119,16 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// Draws a frame for the camera: each object is offered to the render queue (a shadow map
-		/// camera takes only the objects that cast shadows), and the objects that are queued with
-		/// vertex data are returned.
+		/// Draws a frame for the camera: the map's objects get OnRender, then each object is offered
+		/// to the render queue (a shadow map camera takes only the objects that cast shadows), and
+		/// the objects that are queued with vertex data are returned.
 		/// </summary>
 		public List<StaticMeshObject> RenderFrame( Camera camera )
 		{
 			List<StaticMeshObject> queue = new List<StaticMeshObject>();
 			currentUpdatingCamera = camera;
+			if( Map.Instance != null )
+				Map.Instance.Render( camera );
 			foreach( StaticMeshObject obj in staticMeshObjects.ToArray() )
 			{
 				if( camera.Purpose == Camera.Purposes.ShadowMap && !obj.CastShadows )
