@@ -104,14 +104,14 @@ namespace Core
                     // across.
                     Bounds b = new Bounds(Position);
                     b.Expand(new Vec3(1, 1, 2));
-                    Body[] column = PhysicsWorld.Instance.VolumeCast(b, (int)ContactGroup.CastOnly);
+                    Body[] column = PhysicsWorld.Instance.VolumeCast(b, (int)ContactGroup.CastOnlyContact);
                         foreach (Body b2 in column)
                         {
                             if (b2.Static == false)
                             {
                                 foreach (Shape s in b2.Shapes)
                                 {
-                                    if (PhysicsWorld.Instance.IsContactGroupsContactable(s.ContactGroup, (int)LogicSystem.ContactGroup.Dynamic))
+                                    if (PhysicsWorld.Instance.IsContactGroupsContactable(s.ContactGroup, (int)ContactGroup.Dynamic))
                                     {
                                         Player = true;
                                         break;

@@ -76,6 +76,9 @@ namespace Core
 		}
 
 		[FieldSerialize]
+		public bool isAnimation;
+
+		[FieldSerialize]
 		bool advancedTimerUse;
 		[DefaultValue( false )]
 		public bool AdvancedTimerUse

@@ -15,13 +15,6 @@ using Engine.UISystem;
 using Game;
 using GameCommon;
 using GameEntities;
-using GameEntities.CharacterInterface;
-using GameEntities.Effects;
-using GameEntities.LightEntities;
-using GameEntities.Static;
-using GameEntities.Sounds;
-using MapSystem;
-using ProjectCommon.MapSystem;
 
 namespace Core
 {

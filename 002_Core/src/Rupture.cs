@@ -6,7 +6,6 @@ using Engine.MathEx;
 using GameEntities;
 using Engine.Renderer;
 using Engine.PhysicsSystem;
-using Effects;
 using Game;
 
 namespace Core

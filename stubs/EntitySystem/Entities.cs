@@ -27,8 +27,9 @@ namespace Engine.EntitySystem
 		}
 
 		/// <summary>
-		/// Makes the entity, fills its type fields, adds it to the parent's children and runs
-		/// OnPreCreate. PostCreate is the caller's.
+		/// Makes the entity, fills its type fields, adds it to the parent's children, makes what its
+		/// type says it carries (a map object's attached objects) and runs OnPreCreate. PostCreate is
+		/// the caller's.
 		/// </summary>
 		public Entity Create( EntityType type, Entity parent )
 		{
@@ -45,6 +46,7 @@ namespace Engine.EntitySystem
 			}
 			entity.InitFromType( type, parent );
 			list.Add( entity );
+			entity.OnCreateFromType();
 			entity.CallPreCreate();
 			return entity;
 		}

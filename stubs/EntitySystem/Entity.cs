@@ -78,6 +78,13 @@ namespace Engine.EntitySystem
 				parent.children.Add( this );
 		}
 
+		/// <summary>
+		/// Called by Entities.Create after the type fields are filled, before OnPreCreate.
+		/// </summary>
+		internal virtual void OnCreateFromType()
+		{
+		}
+
 		internal void CallPreCreate()
 		{
 			OnPreCreate();
@@ -123,6 +130,35 @@ namespace Engine.EntitySystem
 		}
 
 		protected virtual void OnTick()
+		{
+		}
+
+		/// <summary>
+		/// Reads the entity's part of a map file before it is post-created; false when it is broken.
+		/// </summary>
+		public bool Load( Engine.Utils.TextBlock block )
+		{
+			return OnLoad( block );
+		}
+
+		/// <summary>
+		/// Writes the entity's part of a map file.
+		/// </summary>
+		public void Save( Engine.Utils.TextBlock block )
+		{
+			OnSave( block );
+		}
+
+		protected virtual bool OnLoad( Engine.Utils.TextBlock block )
+		{
+			return true;
+		}
+
+		protected virtual void OnSave( Engine.Utils.TextBlock block )
+		{
+		}
+
+		protected virtual void OnPreloadResources()
 		{
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for the engine's MapObject (Engine.MapSystem): an entity placed on the map with a
 // transform (and the transform of the last tick, for drawing between ticks) and an optional
 // physics model whose bodies follow it, and which it follows when they are dynamic.
+using System.Collections.Generic;
 using Engine.EntitySystem;
 using Engine.MathEx;
 using Engine.PhysicsSystem;
@@ -10,6 +11,15 @@ namespace Engine.MapSystem
 {
 	public class MapObjectType : EntityType
 	{
+		List<MapObjectTypeAttachedObject> attachedObjects = new List<MapObjectTypeAttachedObject>();
+
+		/// <summary>
+		/// What each entity of the type carries; Entities.Create makes them for the entity.
+		/// </summary>
+		public List<MapObjectTypeAttachedObject> AttachedObjects
+		{
+			get { return attachedObjects; }
+		}
 	}
 
 	public class MapObject : Entity
@@ -24,6 +34,7 @@ namespace Engine.MapSystem
 		Vec3 oldScale = new Vec3( 1, 1, 1 );
 		PhysicsModel physicsModel;
 		bool inMapNodes;
+		MapObjectAttachedObject[] attachedObjects = new MapObjectAttachedObject[ 0 ];
 
 		public new MapObjectType Type
 		{
@@ -71,6 +82,96 @@ namespace Engine.MapSystem
 		/// </summary>
 		protected virtual void OnSetTransform()
 		{
+			foreach( MapObjectAttachedObject obj in attachedObjects )
+				obj.UpdateTransform();
+		}
+
+		public MapObjectAttachedObject[] AttachedObjects
+		{
+			get { return attachedObjects; }
+		}
+
+		/// <summary>
+		/// The first attached object with the alias; null when there is none.
+		/// </summary>
+		public MapObjectAttachedObject GetAttachedObjectByAlias( string alias )
+		{
+			foreach( MapObjectAttachedObject obj in attachedObjects )
+			{
+				if( obj.Alias == alias )
+					return obj;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The object joins the owner's attached objects and moves to its global transform.
+		/// </summary>
+		public void Attach( MapObjectAttachedObject obj )
+		{
+			if( obj.owner != null )
+				obj.owner.Detach( obj );
+			obj.owner = this;
+			System.Array.Resize( ref attachedObjects, attachedObjects.Length + 1 );
+			attachedObjects[ attachedObjects.Length - 1 ] = obj;
+			obj.UpdateTransform();
+		}
+
+		public void Detach( MapObjectAttachedObject obj )
+		{
+			if( obj.owner != this )
+				return;
+			obj.OnDetach();
+			obj.owner = null;
+			List<MapObjectAttachedObject> list = new List<MapObjectAttachedObject>( attachedObjects );
+			list.Remove( obj );
+			attachedObjects = list.ToArray();
+		}
+
+		internal override void OnCreateFromType()
+		{
+			if( Type == null )
+				return;
+			foreach( MapObjectTypeAttachedObject description in Type.AttachedObjects )
+				Attach( description.CreateObject( this ) );
+		}
+
+		/// <summary>
+		/// The map objects that the type's attached objects carry are post-created with their owner.
+		/// </summary>
+		protected override void OnPostCreate( bool loaded )
+		{
+			base.OnPostCreate( loaded );
+			foreach( MapObjectAttachedObject obj in attachedObjects )
+			{
+				MapObjectAttachedMapObject attachedMapObject = obj as MapObjectAttachedMapObject;
+				if( attachedMapObject != null && attachedMapObject.MapObject != null && !attachedMapObject.MapObject.postCreated &&
+					!attachedMapObject.MapObject.deleted )
+					attachedMapObject.MapObject.PostCreate();
+			}
+		}
+
+		/// <summary>
+		/// The map object whose physics model or attached collision mesh holds the body; null when
+		/// none does.
+		/// </summary>
+		internal static MapObject GetByBody( Body body )
+		{
+			foreach( Entity entity in Entities.Instance.list )
+			{
+				MapObject obj = entity as MapObject;
+				if( obj == null || obj.deleted )
+					continue;
+				if( obj.physicsModel != null && System.Array.IndexOf( obj.physicsModel.Bodies, body ) >= 0 )
+					return obj;
+				foreach( MapObjectAttachedObject attached in obj.attachedObjects )
+				{
+					MapObjectAttachedMesh mesh = attached as MapObjectAttachedMesh;
+					if( mesh != null && mesh.CollisionBody == body )
+						return obj;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -155,6 +256,8 @@ namespace Engine.MapSystem
 				foreach( Body body in physicsModel.Bodies )
 					body.Dispose();
 			}
+			foreach( MapObjectAttachedObject obj in attachedObjects )
+				obj.OnDetach();
 			base.OnDestroy();
 		}
 

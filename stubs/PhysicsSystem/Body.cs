@@ -6,8 +6,6 @@ using Engine.MathEx;
 
 namespace Engine.PhysicsSystem
 {
-	public delegate void CollisionDelegate( ref CollisionEvent collisionEvent );
-
 	public struct CollisionEvent
 	{
 		Shape thisShape;
@@ -32,6 +30,8 @@ namespace Engine.PhysicsSystem
 
 	public sealed class Body
 	{
+		public delegate void CollisionDelegate( ref CollisionEvent collisionEvent );
+
 		Shape[] shapes = new Shape[ 0 ];
 		internal bool disposed;
 

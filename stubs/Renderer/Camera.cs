@@ -15,6 +15,7 @@ namespace Engine.Renderer
 		}
 
 		DebugGeometry debugGeometry = new DebugGeometry();
+		bool disposed;
 
 		public Camera( Purposes purpose )
 		{
@@ -32,6 +33,16 @@ namespace Engine.Renderer
 		public DebugGeometry DebugGeometry
 		{
 			get { return debugGeometry; }
+		}
+
+		public void Dispose()
+		{
+			disposed = true;
+		}
+
+		public bool _IsDisposed()
+		{
+			return disposed;
 		}
 
 		/// <summary>
@@ -60,6 +71,7 @@ namespace Engine.Renderer
 		static RendererWorld instance = new RendererWorld();
 
 		Camera defaultCamera = new Camera( Camera.Purposes.MainCamera );
+		Viewport defaultViewport = new Viewport();
 
 		public static RendererWorld Instance
 		{
@@ -73,5 +85,18 @@ namespace Engine.Renderer
 		{
 			get { return defaultCamera; }
 		}
+
+		/// <summary>
+		/// The viewport that the main camera draws into.
+		/// </summary>
+		public Viewport DefaultViewport
+		{
+			get { return defaultViewport; }
+		}
+
+		/// <summary>
+		/// The time, in seconds, of the frame being drawn; whoever draws the frames sets it.
+		/// </summary>
+		public float FrameRenderTime { get; set; }
 	}
 }

@@ -1,0 +1,17 @@
+// Stand-in for the SDK library GameEntities: Unit, a Dynamic that an intellect can control.
+namespace GameEntities
+{
+	public class UnitType : DynamicType
+	{
+	}
+
+	public class Unit : Dynamic
+	{
+		UnitType _type = null;
+
+		public new UnitType Type
+		{
+			get { return _type; }
+		}
+	}
+}
