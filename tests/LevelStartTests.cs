@@ -8,59 +8,20 @@ using Game;
 using GameEntities;
 using Xunit;
 
-// A level as the map would give it: a "room", the player's character controlled by the player's
-// intellect, the HoloMap weapon type with its mesh, and the in-game window with its HUD.
+// The level start: GameSystem.InitSystem() on a level as the map gives it (see TestLevel).
 public class LevelStartTests : IDisposable
 {
-	Map map;
-	PlayerIntellect intellect;
-	PlayerCharacter player;
-
-	static EntityType Type( string name, System.Type entityClass )
-	{
-		return EntityTypes.Instance.GetByName( name ) ?? EntityTypes.Instance.ManualCreateType( name, entityClass );
-	}
-
-	public LevelStartTests()
-	{
-		var holoMap = (WeaponType)EntityTypes.Instance.GetByName( "HoloMap" );
-		if( holoMap == null )
-		{
-			holoMap = (WeaponType)EntityTypes.Instance.ManualCreateType( "HoloMap", typeof( Weapon ) );
-			holoMap.AttachedObjects.Add( new MapObjectTypeAttachedMesh { Alias = "HoloMap", MeshName = "Models/HoloMap.mesh" } );
-		}
-		map = (Map)Entities.Instance.Create( Type( "Map", typeof( Map ) ), null );
-		map.PostCreate();
-		var room = (MapObject)Entities.Instance.Create( Type( "Room", typeof( MapObject ) ), map );
-		room.Name = "room";
-		room.PostCreate();
-		player = (PlayerCharacter)Entities.Instance.Create( Type( "Player", typeof( PlayerCharacter ) ), map );
-		player.Position = new Vec3( 0, 0, 5 );
-		player.PostCreate();
-		intellect = (PlayerIntellect)Entities.Instance.Create( Type( "PlayerIntellect", typeof( PlayerIntellect ) ), null );
-		intellect.ControlledObject = player;
-		intellect.PostCreate();
-		new PulseShiftWindow();
-
-		GameSystem.CrackIn = false;
-		GameSystem.CrackOut = false;
-		GameSystem.LogicSystem = null;
-		GameSystem.Achievements = null;
-		PhysicsWorld.Instance.Gravity = Vec3.Zero;
-	}
+	TestLevel level = new TestLevel( start: false );
 
 	public void Dispose()
 	{
-		LogicSystem.Timer_.Stop();
-		if( GameSystem.LogicSystem != null )
-			GameSystem.LogicSystem.SetDeleted();
-		intellect.SetDeleted();
-		map.SetDeleted();
+		level.Dispose();
 	}
 
 	[Fact]
 	public void InitSystemStartsTheLevel()
 	{
+		PlayerCharacter player = level.Player;
 		GameSystem.InitSystem();
 
 		Assert.NotNull( GameSystem.LogicSystem );
@@ -73,8 +34,7 @@ public class LevelStartTests : IDisposable
 		Assert.Equal( new Vec3( 0, 0, -10 ), PhysicsWorld.Instance.Gravity );
 
 		// Each world tick runs LogicSystem.OnTick, whose recorder counts the frames it holds.
-		for( int n = 0; n < 3; n++ )
-			EntitySystemWorld.Instance.Tick();
+		level.Tick( 3 );
 		Assert.Equal( 4, GameSystem.LogicSystem.TimeWarpNextUse );
 	}
 }
