@@ -10,7 +10,8 @@ using GameEntities;
 // A small level as a map would give it, shared by the game's tests: the types a level defines
 // (HoloMap, Recharger, AxisHelper), a map, a "room" with a 20x20 m floor (top at z 0) and whatever
 // attached objects a test adds to its type, the player's character on the floor controlled by the
-// player's intellect, and the in-game window. The level is started with GameSystem.InitSystem().
+// player's intellect, and the in-game window. The level is started by opening the window (adding it
+// to the app's ControlManager), which calls GameSystem.InitSystem().
 public sealed class TestLevel : IDisposable
 {
 	static int roomCount;
@@ -42,11 +43,13 @@ public sealed class TestLevel : IDisposable
 
 	/// <summary>
 	/// Builds the level; <paramref name="roomSetup"/> adds attached objects to the room's type (a
-	/// new type each level), <paramref name="start"/> runs GameSystem.InitSystem().
+	/// new type each level), <paramref name="start"/> opens the window, which runs GameSystem.InitSystem().
 	/// </summary>
 	public TestLevel( Action<MapObjectType> roomSetup = null, bool start = true )
 	{
 		DefineLevelTypes();
+		if( GameEngineApp.Instance == null )
+			new GameEngineApp();
 		GameSystem.CrackIn = false;
 		GameSystem.CrackOut = false;
 		GameSystem.LogicSystem = null;
@@ -74,7 +77,7 @@ public sealed class TestLevel : IDisposable
 		Window = new PulseShiftWindow();
 
 		if( start )
-			GameSystem.InitSystem();
+			GameEngineApp.Instance.ControlManager.Controls.Add( Window );
 	}
 
 	/// <summary>
@@ -93,6 +96,7 @@ public sealed class TestLevel : IDisposable
 			GameSystem.LogicSystem.SetDeleted();
 		if( GameSystem.Achievements != null )
 			GameSystem.Achievements.SetDeleted();
+		GameEngineApp.Instance.ControlManager.Controls.Remove( Window );
 		Intellect.SetDeleted();
 		Map.SetDeleted();
 	}

@@ -1,3 +1,4 @@
+using Core;
 using Engine.MathEx;
 using Engine.UISystem;
 using GameEntities;
@@ -50,6 +51,37 @@ namespace Game
 			Blood.ColorMultiplier = new ColorValue( 1, 1, 1, 0 );
 			Ach = AddControl( hudControl, "Ach" );
 			Ach.Visible = false;
+		}
+
+		// The app opens the window (adds it to its ControlManager) once a map is loaded: the level
+		// starts, and when the rupture brings the player back, its saved state comes back too.
+		protected override void OnAttach()
+		{
+			base.OnAttach();
+			GameSystem.InitSystem();
+			if( GameSystem.CrackOut )
+				Rupture.LoadRupture();
+		}
+
+		// A key runs the power bound to it in GameSystem.
+		protected override bool OnKeyDown( KeyEvent e )
+		{
+			LogicSystem logic = GameSystem.LogicSystem;
+			if( e.Key == GameSystem.Rewind )
+				logic.TimeWarper();
+			else if( e.Key == GameSystem.LowGravity )
+				logic.LowGravity();
+			else if( e.Key == GameSystem.FreezeTime )
+				logic.TimeFreezer();
+			else if( e.Key == GameSystem.Visualize )
+				logic.Visualize();
+			else if( e.Key == GameSystem.Recharge )
+				logic.Recharge();
+			else if( e.Key == GameSystem.Projection )
+				logic.Project();
+			else
+				return base.OnKeyDown( e );
+			return true;
 		}
 
 		static Control AddControl( Control parent, string name )

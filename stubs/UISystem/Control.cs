@@ -50,6 +50,13 @@ namespace Engine.UISystem
 			return OnKeyDown( e );
 		}
 
+		/// <summary>
+		/// Called when the control is added to a parent: a window added to the screen opens.
+		/// </summary>
+		protected virtual void OnAttach()
+		{
+		}
+
 		//the last added child is the topmost and is asked first
 		protected virtual bool OnKeyDown( KeyEvent e )
 		{
@@ -114,6 +121,7 @@ namespace Engine.UISystem
 					control.parent.controls.Remove( control );
 				control.parent = owner;
 				list.Add( control );
+				control.OnAttach();
 			}
 
 			public bool Remove( Control control )

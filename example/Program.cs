@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Core;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.Renderer;
+using Engine.UISystem;
+using Game;
+using GameEntities;
+
+// The engine's part, and no more: it sets up the stand-in world, loads the level (see Level.cs),
+// opens the in-game window and feeds it the lines of standard input: a key name is pressed on the
+// window, "tick N" runs N world ticks (1/30 s each). A map load that the game asks for loads the
+// level again under that name. Usage: Example.exe PROFILE < input
+static class Program
+{
+	static PulseShiftWindow window;
+	static int messagesShown;
+
+	static void Main( string[] args )
+	{
+		new GameEngineApp();
+		MainMenuWindow.usingProfile = args.Length > 0 ? args[ 0 ] : "Player";
+		string profileFolder = "./UserSettings/Profiles/" + MainMenuWindow.usingProfile;
+		if( !Directory.Exists( profileFolder ) )
+		{
+			Directory.CreateDirectory( profileFolder );
+			GameSystem.SaveDefault();
+		}
+		GameSystem.LoadLevelStats();
+
+		Level.DefineTypes();
+		LoadMap( @"Maps\Chapter 1 - Example\Map.map" );
+		PrintState( "start" );
+
+		string line;
+		while( ( line = Console.ReadLine() ) != null )
+		{
+			line = line.Trim();
+			if( line == "" || line.StartsWith( "#" ) )
+			{
+				Console.WriteLine( line );
+				continue;
+			}
+			if( line.StartsWith( "tick " ) )
+			{
+				for( int n = int.Parse( line.Substring( 5 ) ); n > 0; n-- )
+				{
+					EntitySystemWorld.Instance.Tick();
+					PrintMessages();
+					if( GameEngineApp.Instance.NeedMapLoadName != null )
+						LoadMap( GameEngineApp.Instance.NeedMapLoadName );
+				}
+			}
+			else
+				window.DoKeyDown( new KeyEvent( GameSystem.StringToEKey( line ) ) );
+			PrintMessages();
+			PrintState( line );
+		}
+		LogicSystem.Timer_.Stop();
+		GameSystem.SaveLevelStats();
+	}
+
+	// Unloads the map there is, loads the level under the name and opens a new in-game window on it.
+	static void LoadMap( string mapName )
+	{
+		GameEngineApp.Instance.NeedMapLoadName = null;
+		if( Map.Instance != null )
+		{
+			GameEngineApp.Instance.ControlManager.Controls.Remove( window );
+			GameSystem.LogicSystem.SetDeleted();
+			GameSystem.Achievements.SetDeleted();
+			PlayerIntellect.Instance.SetDeleted();
+			Map.Instance.SetDeleted();
+		}
+		Console.WriteLine( "load " + mapName );
+		Level.Load( mapName );
+		window = new PulseShiftWindow();
+		GameEngineApp.Instance.ControlManager.Controls.Add( window );
+		PrintMessages();
+	}
+
+	static void PrintMessages()
+	{
+		for( ; messagesShown < GameEngineApp.Instance.ScreenMessages.Count; messagesShown++ )
+			Console.WriteLine( "  message: " + GameEngineApp.Instance.ScreenMessages[ messagesShown ] );
+	}
+
+	static void PrintState( string input )
+	{
+		LogicSystem logic = GameSystem.LogicSystem;
+		List<string> powers = new List<string>();
+		if( logic.TimeWarp_temp || logic.TimeWarp_tempInverse )
+			powers.Add( "Rewind" );
+		// A power in use lights its HUD button.
+		foreach( Control button in new Control[] { PulseShiftWindow.LowGravity, PulseShiftWindow.FreezeTime, PulseShiftWindow.Visualize,
+			PulseShiftWindow.Recharge, PulseShiftWindow.Projection } )
+		{
+			if( button.BackColor != PulseShiftWindow.TempCf )
+				powers.Add( button.Name );
+		}
+		Console.WriteLine( "{0,-8} energy {1} life {2} holokeys {3} player {4} powers [{5}] compositors [{6}]", input, logic.TimeEnergy,
+			logic.LifeEnergy, logic.HoloKeys, PulseShiftWindow.GetPlayerUnit().Position, string.Join( " ", powers ),
+			string.Join( " ", RendererWorld.Instance.DefaultViewport.Compositors ) );
+	}
+}
