@@ -101,7 +101,7 @@ namespace Core
                     pl.Type.WalkForce = 4000f;
                 }
 
-                if (GameSystem.LogicSystem.TimeEnergy - Type.Strength < 0)
+                else if (GameSystem.LogicSystem.TimeEnergy - Type.Strength < 0)
                 {
                     GameSystem.LogicSystem.TimeEnergy = 0;
                     MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
