@@ -7,20 +7,12 @@ namespace Engine.EntitySystem
 	[AttributeUsage( AttributeTargets.Field )]
 	public class FieldSerializeAttribute : Attribute
 	{
-		string propertyName;
-
 		public FieldSerializeAttribute()
 		{
 		}
 
 		public FieldSerializeAttribute( string propertyName )
 		{
-			this.propertyName = propertyName;
-		}
-
-		public string PropertyName
-		{
-			get { return propertyName; }
 		}
 	}
 }

@@ -15,13 +15,6 @@ namespace GameEntities
 
 	public class Dynamic : MapObject
 	{
-		DynamicType _type = null;
-
-		public new DynamicType Type
-		{
-			get { return _type; }
-		}
-
 		/// <summary>
 		/// The animation last asked for by UpdateBaseAnimation; null before.
 		/// </summary>

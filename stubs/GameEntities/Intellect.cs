@@ -11,13 +11,6 @@ namespace GameEntities
 
 	public class Intellect : Entity
 	{
-		IntellectType _type = null;
-
-		public new IntellectType Type
-		{
-			get { return _type; }
-		}
-
 		/// <summary>
 		/// The unit this intellect controls; null when none.
 		/// </summary>

@@ -7,11 +7,5 @@ namespace GameEntities
 
 	public class Unit : Dynamic
 	{
-		UnitType _type = null;
-
-		public new UnitType Type
-		{
-			get { return _type; }
-		}
 	}
 }

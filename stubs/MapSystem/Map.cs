@@ -16,7 +16,6 @@ namespace Engine.MapSystem
 	{
 		static Map instance;
 
-		MapType _type = null;
 		bool initialCollisionBoundsFound;
 		Bounds initialCollisionBounds;
 
@@ -28,11 +27,6 @@ namespace Engine.MapSystem
 		public static Map Instance
 		{
 			get { return instance; }
-		}
-
-		public new MapType Type
-		{
-			get { return _type; }
 		}
 
 		/// <summary>

@@ -8,11 +8,5 @@ namespace Engine.MapSystem
 
 	public class MapGeneralObject : MapObject
 	{
-		MapGeneralObjectType _type = null;
-
-		public new MapGeneralObjectType Type
-		{
-			get { return _type; }
-		}
 	}
 }

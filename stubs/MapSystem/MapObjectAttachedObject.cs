@@ -17,11 +17,6 @@ namespace Engine.MapSystem
 		Quat rotationOffset = Quat.Identity;
 		Vec3 scaleOffset = new Vec3( 1, 1, 1 );
 
-		public MapObject Owner
-		{
-			get { return owner; }
-		}
-
 		public string Alias { get; set; } = "";
 
 		public bool Visible { get; set; } = true;

@@ -1,7 +1,5 @@
 // Stand-in for the engine's math library (Engine.MathEx): Euler angles in degrees.
 // Roll turns about X, Pitch about Y, Yaw about Z; the rotation is RotZ( Yaw ) * RotY( Pitch ) * RotX( Roll ).
-using System.Globalization;
-
 namespace Engine.MathEx
 {
 	public struct Angles
@@ -9,8 +7,6 @@ namespace Engine.MathEx
 		public float Roll;
 		public float Pitch;
 		public float Yaw;
-
-		public static readonly Angles Zero = new Angles( 0, 0, 0 );
 
 		public Angles( float roll, float pitch, float yaw )
 		{
@@ -25,16 +21,6 @@ namespace Engine.MathEx
 			Quat pitch = Quat.FromAxisAngle( new Vec3( 0, 1, 0 ), MathFunctions.DegToRad( Pitch ) );
 			Quat yaw = Quat.FromAxisAngle( new Vec3( 0, 0, 1 ), MathFunctions.DegToRad( Yaw ) );
 			return yaw * pitch * roll;
-		}
-
-		public Mat3 ToMat3()
-		{
-			return ToQuat().ToMat3();
-		}
-
-		public override string ToString()
-		{
-			return string.Format( CultureInfo.InvariantCulture, "{0} {1} {2}", Roll, Pitch, Yaw );
 		}
 	}
 }

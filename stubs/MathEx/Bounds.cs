@@ -62,11 +62,6 @@ namespace Engine.MathEx
 			Maximum += amount;
 		}
 
-		public void Expand( float amount )
-		{
-			Expand( new Vec3( amount, amount, amount ) );
-		}
-
 		public Vec3 GetCenter()
 		{
 			return ( Minimum + Maximum ) * 0.5f;
@@ -83,25 +78,12 @@ namespace Engine.MathEx
 				point.X <= Maximum.X && point.Y <= Maximum.Y && point.Z <= Maximum.Z;
 		}
 
-		public bool IsContainsBounds( Bounds bounds )
-		{
-			return IsContainsPoint( bounds.Minimum ) && IsContainsPoint( bounds.Maximum );
-		}
-
 		// True when the boxes overlap or touch.
 		public bool Intersects( Bounds bounds )
 		{
 			return bounds.Maximum.X >= Minimum.X && bounds.Minimum.X <= Maximum.X &&
 				bounds.Maximum.Y >= Minimum.Y && bounds.Minimum.Y <= Maximum.Y &&
 				bounds.Maximum.Z >= Minimum.Z && bounds.Minimum.Z <= Maximum.Z;
-		}
-
-		// The overlap of the two boxes; Minimum above Maximum on some axis when they miss.
-		public Bounds Intersect( Bounds bounds )
-		{
-			return new Bounds(
-				new Vec3( Math.Max( Minimum.X, bounds.Minimum.X ), Math.Max( Minimum.Y, bounds.Minimum.Y ), Math.Max( Minimum.Z, bounds.Minimum.Z ) ),
-				new Vec3( Math.Min( Maximum.X, bounds.Maximum.X ), Math.Min( Maximum.Y, bounds.Maximum.Y ), Math.Min( Maximum.Z, bounds.Maximum.Z ) ) );
 		}
 
 		// Distance from the point to the nearest point of the box (0 inside).
@@ -118,16 +100,6 @@ namespace Engine.MathEx
 			return new Bounds( bounds.Minimum + offset, bounds.Maximum + offset );
 		}
 
-		public static Bounds operator +( Bounds bounds, Vec3 offset )
-		{
-			return new Bounds( bounds.Minimum + offset, bounds.Maximum + offset );
-		}
-
-		public static Bounds operator -( Bounds bounds, Vec3 offset )
-		{
-			return new Bounds( bounds.Minimum - offset, bounds.Maximum - offset );
-		}
-
 		public static bool operator ==( Bounds a, Bounds b )
 		{
 			return a.Minimum == b.Minimum && a.Maximum == b.Maximum;
@@ -136,21 +108,6 @@ namespace Engine.MathEx
 		public static bool operator !=( Bounds a, Bounds b )
 		{
 			return !( a == b );
-		}
-
-		public override bool Equals( object obj )
-		{
-			return obj is Bounds && this == (Bounds)obj;
-		}
-
-		public override int GetHashCode()
-		{
-			return Minimum.GetHashCode() ^ ( Maximum.GetHashCode() * 397 );
-		}
-
-		public override string ToString()
-		{
-			return Minimum + " " + Maximum;
 		}
 	}
 }

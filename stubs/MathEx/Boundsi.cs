@@ -41,10 +41,5 @@ namespace Engine.MathEx
 				new Vec3i( Math.Max( Minimum.X, bounds.Minimum.X ), Math.Max( Minimum.Y, bounds.Minimum.Y ), Math.Max( Minimum.Z, bounds.Minimum.Z ) ),
 				new Vec3i( Math.Min( Maximum.X, bounds.Maximum.X ), Math.Min( Maximum.Y, bounds.Maximum.Y ), Math.Min( Maximum.Z, bounds.Maximum.Z ) ) );
 		}
-
-		public override string ToString()
-		{
-			return Minimum + " " + Maximum;
-		}
 	}
 }

@@ -14,20 +14,5 @@ namespace Engine.MathEx
 			Extents = extents;
 			Axis = axis;
 		}
-
-		// The axis-aligned box around this one.
-		public Bounds ToBounds()
-		{
-			Vec3 e = new Vec3(
-				System.Math.Abs( Axis.Item0.X * Extents.X ) + System.Math.Abs( Axis.Item1.X * Extents.Y ) + System.Math.Abs( Axis.Item2.X * Extents.Z ),
-				System.Math.Abs( Axis.Item0.Y * Extents.X ) + System.Math.Abs( Axis.Item1.Y * Extents.Y ) + System.Math.Abs( Axis.Item2.Y * Extents.Z ),
-				System.Math.Abs( Axis.Item0.Z * Extents.X ) + System.Math.Abs( Axis.Item1.Z * Extents.Y ) + System.Math.Abs( Axis.Item2.Z * Extents.Z ) );
-			return new Bounds( Center - e, Center + e );
-		}
-
-		public override string ToString()
-		{
-			return Center + "; " + Extents + "; " + Axis;
-		}
 	}
 }

@@ -18,11 +18,6 @@ namespace Engine.MathEx
 			Alpha = alpha;
 		}
 
-		public static ColorValue operator *( ColorValue a, ColorValue b )
-		{
-			return new ColorValue( a.Red * b.Red, a.Green * b.Green, a.Blue * b.Blue, a.Alpha * b.Alpha );
-		}
-
 		public static bool operator ==( ColorValue a, ColorValue b )
 		{
 			return a.Red == b.Red && a.Green == b.Green && a.Blue == b.Blue && a.Alpha == b.Alpha;

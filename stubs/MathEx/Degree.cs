@@ -40,11 +40,6 @@ namespace Engine.MathEx
 				text = text.Substring( 0, text.Length - 1 );
 			return new Degree( float.Parse( text, CultureInfo.InvariantCulture ) );
 		}
-
-		public override string ToString()
-		{
-			return value.ToString( CultureInfo.InvariantCulture );
-		}
 	}
 
 	public struct Radian
@@ -56,11 +51,6 @@ namespace Engine.MathEx
 			this.value = value;
 		}
 
-		public static implicit operator Radian( float value )
-		{
-			return new Radian( value );
-		}
-
 		public static implicit operator float( Radian radian )
 		{
 			return radian.value;
@@ -69,11 +59,6 @@ namespace Engine.MathEx
 		public Degree InDegrees()
 		{
 			return new Degree( value * ( 180.0f / MathFunctions.PI ) );
-		}
-
-		public override string ToString()
-		{
-			return value.ToString( CultureInfo.InvariantCulture );
 		}
 	}
 

@@ -7,8 +7,6 @@ namespace Engine.MathEx
 		public Mat3 Mat3;
 		public Vec3 Translation;
 
-		public static readonly Mat4 Identity = new Mat4( Mat3.Identity, Vec3.Zero );
-
 		public Mat4( Mat3 mat3, Vec3 translation )
 		{
 			Mat3 = mat3;
@@ -23,17 +21,6 @@ namespace Engine.MathEx
 		public static Vec3 operator *( Mat4 m, Vec3 v )
 		{
 			return m.Mat3 * v + m.Translation;
-		}
-
-		// a * b applies b first, then a.
-		public static Mat4 operator *( Mat4 a, Mat4 b )
-		{
-			return new Mat4( a.Mat3 * b.Mat3, a.Mat3 * b.Translation + a.Translation );
-		}
-
-		public override string ToString()
-		{
-			return Mat3 + "; " + Translation;
 		}
 	}
 }

@@ -55,11 +55,6 @@ namespace Engine.MathEx
 			return v + t * q.W + Vec3.Cross( u, t );
 		}
 
-		public static Quat operator -( Quat q )
-		{
-			return new Quat( -q.X, -q.Y, -q.Z, -q.W );
-		}
-
 		public static bool operator ==( Quat a, Quat b )
 		{
 			return a.X == b.X && a.Y == b.Y && a.Z == b.Z && a.W == b.W;
@@ -86,33 +81,6 @@ namespace Engine.MathEx
 			return X.GetHashCode() ^ ( Y.GetHashCode() * 397 ) ^ ( Z.GetHashCode() * 7919 ) ^ ( W.GetHashCode() * 104729 );
 		}
 
-		public float Length()
-		{
-			return (float)Math.Sqrt( X * X + Y * Y + Z * Z + W * W );
-		}
-
-		// Normalizes in place and returns the old length.
-		public float Normalize()
-		{
-			float length = Length();
-			if( length != 0 )
-			{
-				float inv = 1.0f / length;
-				X *= inv;
-				Y *= inv;
-				Z *= inv;
-				W *= inv;
-			}
-			return length;
-		}
-
-		public Quat GetNormalize()
-		{
-			Quat q = this;
-			q.Normalize();
-			return q;
-		}
-
 		// The inverse rotation (conjugate over the squared length).
 		public Quat GetInverse()
 		{
@@ -130,12 +98,6 @@ namespace Engine.MathEx
 		public void GetForward( out Vec3 result )
 		{
 			result = GetForward();
-		}
-
-		// The local +Z axis, rotated.
-		public Vec3 GetUp()
-		{
-			return this * new Vec3( 0, 0, 1 );
 		}
 
 		public Mat3 ToMat3()
@@ -160,11 +122,6 @@ namespace Engine.MathEx
 		{
 			float half = angle * 0.5f;
 			return new Quat( axis * (float)Math.Sin( half ), (float)Math.Cos( half ) );
-		}
-
-		public static Quat FromAngles( Angles angles )
-		{
-			return angles.ToQuat();
 		}
 
 		public override string ToString()

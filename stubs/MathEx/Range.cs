@@ -1,6 +1,4 @@
 // Stand-in for the engine's math library (Engine.MathEx): a float range Minimum..Maximum.
-using System.Globalization;
-
 namespace Engine.MathEx
 {
 	public struct Range
@@ -17,11 +15,6 @@ namespace Engine.MathEx
 		public float Size()
 		{
 			return Maximum - Minimum;
-		}
-
-		public override string ToString()
-		{
-			return string.Format( CultureInfo.InvariantCulture, "{0} {1}", Minimum, Maximum );
 		}
 	}
 }

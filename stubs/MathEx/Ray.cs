@@ -17,10 +17,5 @@ namespace Engine.MathEx
 		{
 			return Origin + Direction * t;
 		}
-
-		public override string ToString()
-		{
-			return Origin + "; " + Direction;
-		}
 	}
 }

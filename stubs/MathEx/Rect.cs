@@ -33,20 +33,5 @@ namespace Engine.MathEx
 		{
 			get { return new Vec2( Right, Bottom ); }
 		}
-
-		public Vec2 GetSize()
-		{
-			return new Vec2( Right - Left, Bottom - Top );
-		}
-
-		public bool IsContainsPoint( Vec2 point )
-		{
-			return point.X >= Left && point.X <= Right && point.Y >= Top && point.Y <= Bottom;
-		}
-
-		public override string ToString()
-		{
-			return Minimum + " " + Maximum;
-		}
 	}
 }

@@ -17,32 +17,9 @@ namespace Engine.MathEx
 			Bottom = maximum.Y;
 		}
 
-		public Recti( int left, int top, int right, int bottom )
-		{
-			Left = left;
-			Top = top;
-			Right = right;
-			Bottom = bottom;
-		}
-
-		public Vec2i Minimum
-		{
-			get { return new Vec2i( Left, Top ); }
-		}
-
-		public Vec2i Maximum
-		{
-			get { return new Vec2i( Right, Bottom ); }
-		}
-
 		public Vec2i Size
 		{
 			get { return new Vec2i( Right - Left, Bottom - Top ); }
-		}
-
-		public override string ToString()
-		{
-			return Left + " " + Top + " " + Right + " " + Bottom;
 		}
 	}
 }

@@ -31,13 +31,6 @@ namespace Engine.MathEx
 			return new Vec3( c * (float)Math.Cos( Horizontal ), c * (float)Math.Sin( Horizontal ), (float)Math.Sin( Vertical ) );
 		}
 
-		public static SphereDir FromVector( Vec3 direction )
-		{
-			float horizontal = (float)Math.Atan2( direction.Y, direction.X );
-			float flat = (float)Math.Sqrt( direction.X * direction.X + direction.Y * direction.Y );
-			return new SphereDir( horizontal, (float)Math.Atan2( direction.Z, flat ) );
-		}
-
 		public static bool operator ==( SphereDir a, SphereDir b )
 		{
 			return a.Horizontal == b.Horizontal && a.Vertical == b.Vertical;

@@ -30,22 +30,7 @@ namespace Engine.MathEx
 			return new Vec2( a.X - b.X, a.Y - b.Y );
 		}
 
-		public static Vec2 operator -( Vec2 v )
-		{
-			return new Vec2( -v.X, -v.Y );
-		}
-
-		public static Vec2 operator *( Vec2 a, Vec2 b )
-		{
-			return new Vec2( a.X * b.X, a.Y * b.Y );
-		}
-
 		public static Vec2 operator *( Vec2 v, float s )
-		{
-			return new Vec2( v.X * s, v.Y * s );
-		}
-
-		public static Vec2 operator *( float s, Vec2 v )
 		{
 			return new Vec2( v.X * s, v.Y * s );
 		}
@@ -69,11 +54,6 @@ namespace Engine.MathEx
 		public override bool Equals( object obj )
 		{
 			return obj is Vec2 && this == (Vec2)obj;
-		}
-
-		public bool Equals( Vec2 v, float epsilon )
-		{
-			return Math.Abs( X - v.X ) <= epsilon && Math.Abs( Y - v.Y ) <= epsilon;
 		}
 
 		public override int GetHashCode()
@@ -108,18 +88,6 @@ namespace Engine.MathEx
 		public float NormalizeFast()
 		{
 			return Normalize();
-		}
-
-		public Vec2 GetNormalize()
-		{
-			Vec2 v = this;
-			v.Normalize();
-			return v;
-		}
-
-		public static float Dot( Vec2 a, Vec2 b )
-		{
-			return a.X * b.X + a.Y * b.Y;
 		}
 
 		public override string ToString()

@@ -8,8 +8,6 @@ namespace Engine.MathEx
 		public int X;
 		public int Y;
 
-		public static readonly Vec2i Zero = new Vec2i( 0, 0 );
-
 		public Vec2i( int x, int y )
 		{
 			X = x;

@@ -22,13 +22,6 @@ namespace Engine.MathEx
 			Z = z;
 		}
 
-		public Vec3( Vec3 source )
-		{
-			X = source.X;
-			Y = source.Y;
-			Z = source.Z;
-		}
-
 		public float this[ int index ]
 		{
 			get
@@ -79,11 +72,6 @@ namespace Engine.MathEx
 			return new Vec3( v.X * s, v.Y * s, v.Z * s );
 		}
 
-		public static Vec3 operator *( float s, Vec3 v )
-		{
-			return new Vec3( v.X * s, v.Y * s, v.Z * s );
-		}
-
 		public static Vec3 operator /( Vec3 v, float s )
 		{
 			float inv = 1.0f / s;
@@ -125,45 +113,14 @@ namespace Engine.MathEx
 			return X * X + Y * Y + Z * Z;
 		}
 
-		// Normalizes in place and returns the old length.
-		public float Normalize()
-		{
-			float length = Length();
-			if( length != 0 )
-			{
-				float inv = 1.0f / length;
-				X *= inv;
-				Y *= inv;
-				Z *= inv;
-			}
-			return length;
-		}
-
-		public Vec3 GetNormalize()
-		{
-			Vec3 v = this;
-			v.Normalize();
-			return v;
-		}
-
 		public static float Dot( Vec3 a, Vec3 b )
 		{
 			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 		}
 
-		public float Dot( Vec3 v )
-		{
-			return Dot( this, v );
-		}
-
 		public static Vec3 Cross( Vec3 a, Vec3 b )
 		{
 			return new Vec3( a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X );
-		}
-
-		public Vec3 Cross( Vec3 v )
-		{
-			return Cross( this, v );
 		}
 
 		public Vec2 ToVec2()

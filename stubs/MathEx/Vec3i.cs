@@ -7,23 +7,11 @@ namespace Engine.MathEx
 		public int Y;
 		public int Z;
 
-		public static readonly Vec3i Zero = new Vec3i( 0, 0, 0 );
-
 		public Vec3i( int x, int y, int z )
 		{
 			X = x;
 			Y = y;
 			Z = z;
-		}
-
-		public static Vec3i operator +( Vec3i a, Vec3i b )
-		{
-			return new Vec3i( a.X + b.X, a.Y + b.Y, a.Z + b.Z );
-		}
-
-		public static Vec3i operator -( Vec3i a, Vec3i b )
-		{
-			return new Vec3i( a.X - b.X, a.Y - b.Y, a.Z - b.Z );
 		}
 
 		public static bool operator ==( Vec3i a, Vec3i b )
@@ -44,11 +32,6 @@ namespace Engine.MathEx
 		public override int GetHashCode()
 		{
 			return X ^ ( Y * 397 ) ^ ( Z * 7919 );
-		}
-
-		public override string ToString()
-		{
-			return X + " " + Y + " " + Z;
 		}
 	}
 }

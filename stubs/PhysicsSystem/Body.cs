@@ -204,15 +204,9 @@ namespace Engine.PhysicsSystem
 
 			float length = ray.Direction.Length();
 			if( tEnter >= 0 && tEnter <= 1 )
-				results.Add( new RayCastResult( this, ray.GetPointOnRay( tEnter ), rotation * AxisNormal( enterAxis, -direction[ enterAxis ] ), tEnter * length ) );
+				results.Add( new RayCastResult( this, ray.GetPointOnRay( tEnter ), tEnter * length ) );
 			if( tLeave >= 0 && tLeave <= 1 )
-				results.Add( new RayCastResult( this, ray.GetPointOnRay( tLeave ), rotation * AxisNormal( leaveAxis, direction[ leaveAxis ] ), tLeave * length ) );
-		}
-
-		static Vec3 AxisNormal( int axis, float sign )
-		{
-			float s = sign < 0 ? -1 : 1;
-			return new Vec3( axis == 0 ? s : 0, axis == 1 ? s : 0, axis == 2 ? s : 0 );
+				results.Add( new RayCastResult( this, ray.GetPointOnRay( tLeave ), tLeave * length ) );
 		}
 	}
 

@@ -22,14 +22,12 @@ namespace Engine.PhysicsSystem
 	{
 		Shape shape;
 		Vec3 position;
-		Vec3 normal;
 		float distance;
 
-		internal RayCastResult( Shape shape, Vec3 position, Vec3 normal, float distance )
+		internal RayCastResult( Shape shape, Vec3 position, float distance )
 		{
 			this.shape = shape;
 			this.position = position;
-			this.normal = normal;
 			this.distance = distance;
 		}
 
@@ -41,11 +39,6 @@ namespace Engine.PhysicsSystem
 		public Vec3 Position
 		{
 			get { return position; }
-		}
-
-		public Vec3 Normal
-		{
-			get { return normal; }
 		}
 
 		public float Distance

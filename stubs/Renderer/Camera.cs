@@ -15,7 +15,6 @@ namespace Engine.Renderer
 		}
 
 		DebugGeometry debugGeometry = new DebugGeometry();
-		bool disposed;
 
 		public Camera( Purposes purpose )
 		{
@@ -35,14 +34,12 @@ namespace Engine.Renderer
 			get { return debugGeometry; }
 		}
 
-		public void Dispose()
-		{
-			disposed = true;
-		}
-
+		/// <summary>
+		/// Cameras here live as long as their owners: none is disposed.
+		/// </summary>
 		public bool _IsDisposed()
 		{
-			return disposed;
+			return false;
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ namespace Engine.Renderer
 {
 	public class MeshObject
 	{
-		Mesh mesh;
 		SubObject[] subObjects;
 
 		public class SubObject
@@ -20,15 +19,9 @@ namespace Engine.Renderer
 
 		internal MeshObject( Mesh mesh )
 		{
-			this.mesh = mesh;
 			subObjects = new SubObject[ mesh.SubMeshes.Count ];
 			for( int n = 0; n < subObjects.Length; n++ )
 				subObjects[ n ] = new SubObject( mesh.SubMeshes[ n ].MaterialName );
-		}
-
-		public Mesh Mesh
-		{
-			get { return mesh; }
 		}
 
 		public SubObject[] SubObjects

@@ -91,14 +91,6 @@ namespace Engine.Renderer
 		}
 
 		/// <summary>
-		/// The objects that are not disposed, in the order they were made.
-		/// </summary>
-		public IList<StaticMeshObject> StaticMeshObjects
-		{
-			get { return staticMeshObjects.AsReadOnly(); }
-		}
-
-		/// <summary>
 		/// The camera of the frame being drawn.
 		/// </summary>
 		public Camera CurrentUpdatingCamera

@@ -14,37 +14,22 @@ namespace Engine.SoundSystem
 	public class Sound
 	{
 		string name;
-		SoundMode mode;
 
 		public Sound( string name, SoundMode mode )
 		{
 			this.name = name;
-			this.mode = mode;
 		}
 
 		public string Name
 		{
 			get { return name; }
-		}
-
-		public SoundMode Mode
-		{
-			get { return mode; }
 		}
 	}
 
 	public class ChannelGroup
 	{
-		string name;
-
 		public ChannelGroup( string name )
 		{
-			this.name = name;
-		}
-
-		public string Name
-		{
-			get { return name; }
 		}
 
 		public float Pitch { get; set; } = 1;
@@ -53,30 +38,16 @@ namespace Engine.SoundSystem
 	public class VirtualChannel
 	{
 		Sound currentSound;
-		ChannelGroup group;
-		float priority;
 
 		public VirtualChannel( Sound sound, ChannelGroup group, float priority, bool pause )
 		{
 			currentSound = sound;
-			this.group = group;
-			this.priority = priority;
 			Pause = pause;
 		}
 
 		public Sound CurrentSound
 		{
 			get { return currentSound; }
-		}
-
-		public ChannelGroup Group
-		{
-			get { return group; }
-		}
-
-		public float Priority
-		{
-			get { return priority; }
 		}
 
 		public bool Pause { get; set; }

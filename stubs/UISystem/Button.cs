@@ -1,5 +1,4 @@
-// Stand-in for the engine's UI button (namespace Engine.UISystem): a control whose click, given by
-// PerformClick, calls its Click handlers.
+// Stand-in for the engine's UI button (namespace Engine.UISystem): a control with Click handlers.
 namespace Engine.UISystem
 {
 	public class Button : Control
@@ -7,11 +6,5 @@ namespace Engine.UISystem
 		public delegate void ClickDelegate( Button sender );
 
 		public event ClickDelegate Click;
-
-		public void PerformClick()
-		{
-			if( Click != null )
-				Click( this );
-		}
 	}
 }

@@ -13,34 +13,17 @@ namespace Engine.Utils
 		}
 
 		string name;
-		string data;
 		List<TextBlock> children = new List<TextBlock>();
 		List<Attribute> attributes = new List<Attribute>();
 
 		public TextBlock( string name = "", string data = "" )
 		{
 			this.name = name;
-			this.data = data;
-		}
-
-		public string Name
-		{
-			get { return name; }
-		}
-
-		public string Data
-		{
-			get { return data; }
 		}
 
 		public IList<TextBlock> Children
 		{
 			get { return children.AsReadOnly(); }
-		}
-
-		public IList<Attribute> Attributes
-		{
-			get { return attributes.AsReadOnly(); }
 		}
 
 		public TextBlock AddChild( string name, string data = "" )
