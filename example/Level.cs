@@ -5,8 +5,8 @@ using Engine.MathEx;
 using GameEntities;
 
 // The small level that the engine would read from a map file, built in code here: the types it
-// defines with their settings, the map, a "room" holding the floor and the platforms, and the player
-// on the floor controlled by the player's intellect.
+// defines with their settings, the map, a "room" holding the floor, the platforms, a holo key and a
+// helper, and the player on the floor controlled by the player's intellect.
 static class Level
 {
 	static EntityType Type( string name, System.Type entityClass )
@@ -58,6 +58,16 @@ static class Level
 		moving.AdvancedTimerUse = true;
 		moving.AttachedObjects.Add( Mesh( "Platform", true ) );
 
+		// A holo key to take, and a helper that shows its text, each used with E.
+		var holoKey = (InteractivityType)Type( "HoloKey", typeof( Interactivity ) );
+		holoKey.Interaction = "holokey";
+		holoKey.ObjectAlias = "Key";
+		holoKey.AttachedObjects.Add( Mesh( "HoloKey", true ) );
+		var helper = (InteractivityType)Type( "Helper", typeof( Interactivity ) );
+		helper.Interaction = "helper";
+		helper.HelperText = "Take the holo key, then find the way out.";
+		helper.AttachedObjects.Add( Mesh( "Helper", true ) );
+
 		var room = (MapObjectType)Type( "ExampleRoom", typeof( MapObject ) );
 		var floor = Mesh( "Floor", true );
 		floor.PositionOffset = new Vec3( 0, 0, -.5f );
@@ -66,6 +76,8 @@ static class Level
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Blinker", TypeName = "BlinkPlatform", PositionOffset = new Vec3( -4, 0, .5f ) } );
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Turner", TypeName = "RotationPlatform", PositionOffset = new Vec3( 4, 0, .5f ) } );
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Mover", TypeName = "MovingPlatform", PositionOffset = new Vec3( 0, 5, .5f ) } );
+		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Key", TypeName = "HoloKey", PositionOffset = new Vec3( 0, -1.5f, .5f ) } );
+		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Helper", TypeName = "Helper", PositionOffset = new Vec3( -1.5f, 0, .5f ) } );
 	}
 
 	/// <summary>
@@ -73,8 +85,10 @@ static class Level
 	/// </summary>
 	public static void Load( string mapName )
 	{
-		// The level's settings: the imprints it gives, and its objects appear one by one.
+		// The level's settings: the imprints it gives, the holo keys that its finish needs, and its
+		// objects appear one by one.
 		Imprint.Uses = 2;
+		FinishObject.HoloKeysNeed = 1;
 		GameSystem.Dynamic = true;
 
 		Map map = (Map)Entities.Instance.Create( "Map", null );

@@ -4,6 +4,7 @@ using System.IO;
 using Core;
 using Engine.EntitySystem;
 using Engine.MapSystem;
+using Engine.MathEx;
 using Engine.Renderer;
 using Engine.UISystem;
 using Game;
@@ -11,8 +12,9 @@ using GameEntities;
 
 // The engine's part, and no more: it sets up the stand-in world, loads the level (see Level.cs),
 // opens the in-game window and feeds it the lines of standard input: a key name is pressed on the
-// window, "tick N" runs N world ticks (1/30 s each). A map load that the game asks for loads the
-// level again under that name. Usage: Example.exe PROFILE < input
+// window, "tick N" runs N world ticks (1/30 s each), "look DEGREES" turns the player's look (the
+// mouse), "click NAME" clicks the button of that name on screen. A map load that the game asks for
+// loads the level again under that name. Usage: Example.exe PROFILE < input
 static class Program
 {
 	static PulseShiftWindow window;
@@ -53,6 +55,10 @@ static class Program
 						LoadMap( GameEngineApp.Instance.NeedMapLoadName );
 				}
 			}
+			else if( line.StartsWith( "look " ) )
+				PlayerIntellect.Instance.LookDirection = new SphereDir( new Degree( float.Parse( line.Substring( 5 ) ) ).InRadians(), 0 );
+			else if( line.StartsWith( "click " ) )
+				FindButton( GameEngineApp.Instance.ControlManager, line.Substring( 6 ) ).PerformClick();
 			else
 				window.DoKeyDown( new KeyEvent( GameSystem.StringToEKey( line ) ) );
 			PrintMessages();
@@ -81,6 +87,17 @@ static class Program
 		PrintMessages();
 	}
 
+	static Button FindButton( Control parent, string name )
+	{
+		foreach( Control control in parent.Controls )
+		{
+			Button button = control as Button ?? FindButton( control, name );
+			if( button != null && button.Name == name )
+				return button;
+		}
+		return null;
+	}
+
 	static void PrintMessages()
 	{
 		for( ; messagesShown < GameEngineApp.Instance.ScreenMessages.Count; messagesShown++ )
@@ -100,8 +117,11 @@ static class Program
 			if( button.BackColor != PulseShiftWindow.TempCf )
 				powers.Add( button.Name );
 		}
-		Console.WriteLine( "{0,-8} energy {1} life {2} holokeys {3} player {4} powers [{5}] compositors [{6}]", input, logic.TimeEnergy,
-			logic.LifeEnergy, logic.HoloKeys, PulseShiftWindow.GetPlayerUnit().Position, string.Join( " ", powers ),
-			string.Join( " ", RendererWorld.Instance.DefaultViewport.Compositors ) );
+		List<string> screen = new List<string>();
+		foreach( Control control in GameEngineApp.Instance.ControlManager.Controls )
+			screen.Add( control.GetType().Name );
+		Console.WriteLine( "{0,-8} energy {1} life {2} holokeys {3} player {4} powers [{5}] compositors [{6}] screen [{7}]", input,
+			logic.TimeEnergy, logic.LifeEnergy, logic.HoloKeys, PulseShiftWindow.GetPlayerUnit().Position, string.Join( " ", powers ),
+			string.Join( " ", RendererWorld.Instance.DefaultViewport.Compositors ), string.Join( " ", screen ) );
 	}
 }

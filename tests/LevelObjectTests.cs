@@ -4,6 +4,7 @@ using Core;
 using Engine.MapSystem;
 using Engine.MathEx;
 using Engine.Renderer;
+using Engine.UISystem;
 using Game;
 using GameCommon;
 using GameEntities;
@@ -186,6 +187,28 @@ public class LevelObjectTests : IDisposable
 		key.Interact();
 		Assert.Equal( 1, GameSystem.LogicSystem.HoloKeys );
 		Assert.Equal( 2, Messages.Count );
+	}
+
+	// Use (E) on the window uses the Interactivity in sight: the first thing along the look within 2 m,
+	// not one hidden (a key already taken).
+	[Fact]
+	public void UseTakesTheHoloKeyInSightOnce()
+	{
+		var type = Type<InteractivityType>( "SightKey", typeof( Interactivity ) );
+		type.Interaction = "holokey";
+		type.ObjectAlias = "Obj";
+		( (MapObjectTypeAttachedMesh)type.AttachedObjects[ 0 ] ).Collision = true;
+		Place<Interactivity>( "SightKey", new Vec3( 1.5f, 0, .5f ) );
+		var use = new KeyEvent( GameSystem.Use );
+
+		level.Intellect.LookDirection = new SphereDir( MathFunctions.PI, 0 );
+		Assert.True( level.Window.DoKeyDown( use ) );
+		Assert.Equal( 0, GameSystem.LogicSystem.HoloKeys );
+		level.Intellect.LookDirection = SphereDir.Zero;
+		level.Window.DoKeyDown( use );
+		Assert.Equal( 1, GameSystem.LogicSystem.HoloKeys );
+		level.Window.DoKeyDown( use );
+		Assert.Equal( 1, GameSystem.LogicSystem.HoloKeys );
 	}
 
 	[Fact]

@@ -5,6 +5,7 @@ using Engine.MathEx;
 using Engine.PhysicsSystem;
 using Engine.Renderer;
 using Engine.SoundSystem;
+using Engine.UISystem;
 using Game;
 using GameCommon;
 using GameEntities;
@@ -149,8 +150,9 @@ public class PowerTests : IDisposable
 		Assert.Equal( start, level.Player.Position );
 	}
 
+	// The window's Disabler key (Tab) ends every power.
 	[Fact]
-	public void DisableEffectsDropsEveryPowerAndStopsTheDrain()
+	public void DisablerDropsEveryPowerAndStopsTheDrain()
 	{
 		Start();
 		level.Tick( 2 );
@@ -162,7 +164,7 @@ public class PowerTests : IDisposable
 		level.Tick( 5 );
 		Assert.Equal( 270, logic.TimeEnergy );
 
-		logic.DisableEffects();
+		level.Window.DoKeyDown( new KeyEvent( GameSystem.Disabler ) );
 		Assert.False( LogicSystem.TimeFreeze || logic.Visualizer || logic.Recharger || logic.Projection );
 		Assert.Equal( new Vec3( 0, 0, -10 ), PhysicsWorld.Instance.Gravity );
 		Assert.False( PulseShiftWindow.Cross.Visible );

@@ -104,9 +104,11 @@ public class RewindTests : IDisposable
 		Assert.Equal( -1, GameSystem.RewindsLeft );
 	}
 
+	// The window's Disabler key (Tab) cuts the rewind short; the powers' part does nothing then.
 	[Fact]
-	public void DisableRewindCutsTheReplayShortAfter31Ticks()
+	public void DisablerCutsTheReplayShortAfter31Ticks()
 	{
+		var disabler = new KeyEvent( GameSystem.Disabler );
 		for( int n = 1; n <= 155; n++ )
 		{
 			level.Player.Position = new Vec3( n * 0.01f, 0, 0.9f );
@@ -114,10 +116,10 @@ public class RewindTests : IDisposable
 		}
 		logic.TimeWarper();
 		level.Tick( 30 );
-		logic.DisableRewind();
+		level.Window.DoKeyDown( disabler );
 		level.Tick( 1 );
 		Assert.True( logic.TimeWarp_tempInverse );
-		logic.DisableRewind();
+		level.Window.DoKeyDown( disabler );
 		level.Tick( 1 );
 		Assert.False( logic.TimeWarp_temp || logic.TimeWarp_tempInverse );
 		// The replay stopped 31 ticks back: at tick 125.

@@ -1,5 +1,8 @@
 using Core;
+using Engine.EntitySystem;
+using Engine.MapSystem;
 using Engine.MathEx;
+using Engine.PhysicsSystem;
 using Engine.UISystem;
 using GameEntities;
 
@@ -63,7 +66,8 @@ namespace Game
 				Rupture.LoadRupture();
 		}
 
-		// A key runs the power bound to it in GameSystem.
+		// A key runs the power bound to it in GameSystem; Use uses the object in sight, Disabler ends
+		// the rewind or the powers.
 		protected override bool OnKeyDown( KeyEvent e )
 		{
 			LogicSystem logic = GameSystem.LogicSystem;
@@ -79,8 +83,52 @@ namespace Game
 				logic.Recharge();
 			else if( e.Key == GameSystem.Projection )
 				logic.Project();
+			else if( e.Key == GameSystem.Use )
+			{
+				Interactivity interactivity = GetInteractivityInSight();
+				if( interactivity != null )
+					interactivity.Interact();
+			}
+			else if( e.Key == GameSystem.Disabler )
+			{
+				logic.DisableRewind();
+				logic.DisableEffects();
+			}
 			else
 				return base.OnKeyDown( e );
+			return true;
+		}
+
+		/// <summary>
+		/// The first object along the player's look within 2 m, when it is a shown Interactivity (one
+		/// not yet materialized, or hidden in the room once taken, is not in sight); null otherwise.
+		/// </summary>
+		static Interactivity GetInteractivityInSight()
+		{
+			Unit unit = GetPlayerUnit();
+			Ray ray = new Ray( unit.Position, PlayerIntellect.Instance.LookDirection.GetVector() * 2 );
+			foreach( RayCastResult hit in PhysicsWorld.Instance.RayCastPiercing( ray, (int)ContactGroup.CastOnlyContact ) )
+			{
+				MapObject obj = MapObject.GetByBody( hit.Shape.Body );
+				Interactivity interactivity = obj as Interactivity;
+				if( obj == unit || ( interactivity != null && !IsShown( interactivity ) ) )
+					continue;
+				return interactivity;
+			}
+			return null;
+		}
+
+		static bool IsShown( Interactivity interactivity )
+		{
+			if( interactivity.AttachedObjects.Length > 0 && !interactivity.AttachedObjects[ 0 ].Visible )
+				return false;
+			MapObject room = (MapObject)Entities.Instance.GetByName( "room" );
+			foreach( MapObjectAttachedObject attached in room.AttachedObjects )
+			{
+				MapObjectAttachedMapObject carrier = attached as MapObjectAttachedMapObject;
+				if( carrier != null && carrier.MapObject == interactivity && !carrier.Visible )
+					return false;
+			}
 			return true;
 		}
 

@@ -155,7 +155,7 @@ namespace Engine.MapSystem
 		/// The map object whose physics model or attached collision mesh holds the body; null when
 		/// none does.
 		/// </summary>
-		internal static MapObject GetByBody( Body body )
+		public static MapObject GetByBody( Body body )
 		{
 			foreach( Entity entity in Entities.Instance.list )
 			{
