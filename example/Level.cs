@@ -6,7 +6,8 @@ using GameEntities;
 
 // The small level that the engine would read from a map file, built in code here: the types it
 // defines with their settings, the map, a "room" holding the floor, the platforms, a holo key and a
-// helper, and the player on the floor controlled by the player's intellect.
+// helper, and the player on the floor controlled by the player's intellect. The menu's map is built
+// here too.
 static class Level
 {
 	static EntityType Type( string name, System.Type entityClass )
@@ -58,6 +59,15 @@ static class Level
 		moving.AdvancedTimerUse = true;
 		moving.AttachedObjects.Add( Mesh( "Platform", true ) );
 
+		// The menu's room: two tiles that switch their material now and then.
+		var tile = (MenuPlatformType)Type( "MenuTile", typeof( MenuPlatform ) );
+		tile.BaseMaterial = "Tile";
+		tile.ActiveMaterial = "TileActive";
+		tile.AttachedObjects.Add( Mesh( "Tile", false ) );
+		var menuRoom = (MapObjectType)Type( "MenuRoom", typeof( MapObject ) );
+		menuRoom.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Tile1", TypeName = "MenuTile", PositionOffset = new Vec3( -1, 3, 0 ) } );
+		menuRoom.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Tile2", TypeName = "MenuTile", PositionOffset = new Vec3( 1, 3, 0 ) } );
+
 		// A holo key to take, and a helper that shows its text, each used with E.
 		var holoKey = (InteractivityType)Type( "HoloKey", typeof( Interactivity ) );
 		holoKey.Interaction = "holokey";
@@ -78,6 +88,19 @@ static class Level
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Mover", TypeName = "MovingPlatform", PositionOffset = new Vec3( 0, 5, .5f ) } );
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Key", TypeName = "HoloKey", PositionOffset = new Vec3( 0, -1.5f, .5f ) } );
 		room.AttachedObjects.Add( new MapObjectTypeAttachedMapObject { Alias = "Helper", TypeName = "Helper", PositionOffset = new Vec3( -1.5f, 0, .5f ) } );
+	}
+
+	/// <summary>
+	/// Loads the menu's map: a room with two menu tiles, and no player.
+	/// </summary>
+	public static void LoadMenu()
+	{
+		Map map = (Map)Entities.Instance.Create( "Map", null );
+		map.VirtualFileName = @"Maps\Menu\Map.map";
+		map.PostCreate();
+		MapObject room = (MapObject)Entities.Instance.Create( "MenuRoom", map );
+		room.Name = "room";
+		room.PostCreate();
 	}
 
 	/// <summary>

@@ -13,11 +13,11 @@ using GameEntities;
 // The engine's part, and no more: it sets up the stand-in world, loads the level (see Level.cs),
 // opens the in-game window and feeds it the lines of standard input: a key name is pressed on the
 // window, "tick N" runs N world ticks (1/30 s each), "look DEGREES" turns the player's look (the
-// mouse), "click NAME" clicks the button of that name on screen. A map load that the game asks for
-// loads the level again under that name. Usage: Example.exe PROFILE < input
+// mouse), "click NAME" clicks the button of that name on screen, "menu" leaves the level for the
+// main menu. A map load that the game asks for loads the level again under that name.
+// Usage: Example.exe PROFILE < input
 static class Program
 {
-	static PulseShiftWindow window;
 	static int messagesShown;
 
 	static void Main( string[] args )
@@ -59,8 +59,10 @@ static class Program
 				PlayerIntellect.Instance.LookDirection = new SphereDir( new Degree( float.Parse( line.Substring( 5 ) ) ).InRadians(), 0 );
 			else if( line.StartsWith( "click " ) )
 				FindButton( GameEngineApp.Instance.ControlManager, line.Substring( 6 ) ).PerformClick();
+			else if( line == "menu" )
+				LoadMenu();
 			else
-				window.DoKeyDown( new KeyEvent( GameSystem.StringToEKey( line ) ) );
+				GameEngineApp.Instance.ControlManager.DoKeyDown( new KeyEvent( GameSystem.StringToEKey( line ) ) );
 			PrintMessages();
 			PrintState( line );
 		}
@@ -68,23 +70,37 @@ static class Program
 		GameSystem.SaveLevelStats();
 	}
 
+	// Closes the windows on screen and unloads the map there is.
+	static void Unload()
+	{
+		if( Map.Instance == null )
+			return;
+		foreach( Control control in new List<Control>( GameEngineApp.Instance.ControlManager.Controls ) )
+			GameEngineApp.Instance.ControlManager.Controls.Remove( control );
+		GameSystem.LogicSystem.SetDeleted();
+		GameSystem.Achievements.SetDeleted();
+		PlayerIntellect.Instance?.SetDeleted();
+		Map.Instance.SetDeleted();
+	}
+
 	// Unloads the map there is, loads the level under the name and opens a new in-game window on it.
 	static void LoadMap( string mapName )
 	{
 		GameEngineApp.Instance.NeedMapLoadName = null;
-		if( Map.Instance != null )
-		{
-			GameEngineApp.Instance.ControlManager.Controls.Remove( window );
-			GameSystem.LogicSystem.SetDeleted();
-			GameSystem.Achievements.SetDeleted();
-			PlayerIntellect.Instance.SetDeleted();
-			Map.Instance.SetDeleted();
-		}
+		Unload();
 		Console.WriteLine( "load " + mapName );
 		Level.Load( mapName );
-		window = new PulseShiftWindow();
-		GameEngineApp.Instance.ControlManager.Controls.Add( window );
+		GameEngineApp.Instance.ControlManager.Controls.Add( new PulseShiftWindow() );
 		PrintMessages();
+	}
+
+	// Leaves the level, loads the menu's map and opens the main menu on it.
+	static void LoadMenu()
+	{
+		Unload();
+		Console.WriteLine( "load the menu" );
+		Level.LoadMenu();
+		GameEngineApp.Instance.ControlManager.Controls.Add( new MainMenuWindow() );
 	}
 
 	static Button FindButton( Control parent, string name )
@@ -107,6 +123,13 @@ static class Program
 	static void PrintState( string input )
 	{
 		LogicSystem logic = GameSystem.LogicSystem;
+		string compositors = string.Join( " ", RendererWorld.Instance.DefaultViewport.Compositors );
+		if( PulseShiftWindow.GetPlayerUnit() == null )
+		{
+			Console.WriteLine( "{0,-8} level list {1} compositors [{2}] banner alpha {3}", input, MainMenuWindow.LevelsActive ? "open" : "closed",
+				compositors, MainMenuWindow.Ach.ColorMultiplier.Alpha );
+			return;
+		}
 		List<string> powers = new List<string>();
 		if( logic.TimeWarp_temp || logic.TimeWarp_tempInverse )
 			powers.Add( "Rewind" );
@@ -122,6 +145,6 @@ static class Program
 			screen.Add( control.GetType().Name );
 		Console.WriteLine( "{0,-8} energy {1} life {2} holokeys {3} player {4} powers [{5}] compositors [{6}] screen [{7}]", input,
 			logic.TimeEnergy, logic.LifeEnergy, logic.HoloKeys, PulseShiftWindow.GetPlayerUnit().Position, string.Join( " ", powers ),
-			string.Join( " ", RendererWorld.Instance.DefaultViewport.Compositors ), string.Join( " ", screen ) );
+			compositors, string.Join( " ", screen ) );
 	}
 }

@@ -5,15 +5,26 @@ using Engine.EntitySystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.SoundSystem;
+using Engine.UISystem;
 using Game;
 using GameCommon;
 using Xunit;
 
 // The level clock, the time scale, the menu's transitions and banner, and the achievements. The
-// menu runs GameSystem.MenuLogicSystem() with no player; the rest runs in a TestLevel.
+// main menu, opened as the app opens it, runs the menu's logic with no player; the rest runs in a
+// TestLevel.
 public class GameLogicTests : IDisposable
 {
 	Viewport viewport = RendererWorld.Instance.DefaultViewport;
+	MainMenuWindow menu;
+
+	void OpenMenu()
+	{
+		if( GameEngineApp.Instance == null )
+			new GameEngineApp();
+		menu = new MainMenuWindow();
+		GameEngineApp.Instance.ControlManager.Controls.Add( menu );
+	}
 
 	static void Tick( int count )
 	{
@@ -27,6 +38,8 @@ public class GameLogicTests : IDisposable
 		LogicSystem.Timer_Sec = LogicSystem.Timer_Min = LogicSystem.Timer_Hour = 0;
 		GameSystem.LogicSystem?.SetDeleted();
 		GameSystem.LogicSystem = null;
+		if( menu != null )
+			GameEngineApp.Instance.ControlManager.Controls.Remove( menu );
 		EngineApp.Instance.TimeScale = 1;
 		SoundWorld.Instance.MasterChannelGroup.Pitch = 1;
 		MainMenuWindow.usingProfile = "";
@@ -43,7 +56,7 @@ public class GameLogicTests : IDisposable
 	[Fact]
 	public void TheClockGivesTheLevelTime()
 	{
-		GameSystem.MenuLogicSystem();
+		OpenMenu();
 		LogicSystem logic = GameSystem.LogicSystem;
 		logic.Timer( true );
 		Assert.True( LogicSystem.Timer_.Enabled );
@@ -81,7 +94,7 @@ public class GameLogicTests : IDisposable
 	[Fact]
 	public void TimeScaleSlowsTimeAndWindsBack()
 	{
-		GameSystem.MenuLogicSystem();
+		OpenMenu();
 		LogicSystem logic = GameSystem.LogicSystem;
 		MainMenuWindow.usingProfile = "Player";
 		logic.Test();
@@ -109,12 +122,10 @@ public class GameLogicTests : IDisposable
 	}
 
 	[Fact]
-	public void MapsSelectOpensTheLevelListAndMenuSelectClosesIt()
+	public void MapsOpensTheLevelListAndBackClosesIt()
 	{
-		new MainMenuWindow();
-		GameSystem.MenuLogicSystem();
-		LogicSystem logic = GameSystem.LogicSystem;
-		logic.MapsSelect();
+		OpenMenu();
+		( (Button)menu.Controls[ "Maps" ] ).PerformClick();
 		Assert.True( viewport.IsCompositorEnabled( "RadialBlur" ) );
 		Tick( 28 );
 		Assert.False( MainMenuWindow.LevelsActive );
@@ -123,7 +134,7 @@ public class GameLogicTests : IDisposable
 		Assert.True( viewport.IsCompositorEnabled( "Blur" ) );
 		Assert.Equal( 1, RadialBlurCompositorInstance.BlurFactor );
 
-		logic.MenuSelect();
+		( (Button)menu.Controls[ "Back" ] ).PerformClick();
 		Assert.DoesNotContain( "Blur", viewport.Compositors );
 		Tick( 28 );
 		Assert.True( MainMenuWindow.LevelsActive );
@@ -138,8 +149,7 @@ public class GameLogicTests : IDisposable
 	{
 		MainMenuWindow.AchString = "completionist_big";
 		MainMenuWindow.Ach_tick = 0;
-		MainMenuWindow menu = new MainMenuWindow();
-		GameSystem.MenuLogicSystem();
+		OpenMenu();
 		Assert.True( MainMenuWindow.Ach.Visible );
 
 		// It waits for the menu to fade in, and is not shown over a game to continue.

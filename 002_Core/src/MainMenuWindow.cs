@@ -1,3 +1,4 @@
+using Core;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.UISystem;
@@ -5,8 +6,8 @@ using Engine.UISystem;
 namespace Game
 {
 	/// <summary>
-	/// The main menu: the profile in use, the level to continue, the level list and the banner of an
-	/// achievement won in the last game.
+	/// The main menu: the profile in use, the level to continue, the level list (opened with Maps,
+	/// closed with Back) and the banner of an achievement won in the last game.
 	/// </summary>
 	public class MainMenuWindow : Control
 	{
@@ -43,6 +44,36 @@ namespace Game
 			if( AchString != null )
 				Ach.BackTexture = TextureManager.Instance.Load( "Gui\\HUD\\Achievements\\" + AchString + ".png" );
 			Controls.Add( Ach );
+			AddButton( "Maps", MapsButton_Click );
+			AddButton( "Back", BackButton_Click );
+		}
+
+		void AddButton( string name, Button.ClickDelegate handler )
+		{
+			Button button = new Button();
+			button.Name = name;
+			button.Text = name;
+			button.Click += handler;
+			Controls.Add( button );
+		}
+
+		// The app opens the menu (adds it to its ControlManager): the menu's logic starts.
+		protected override void OnAttach()
+		{
+			base.OnAttach();
+			GameSystem.MenuLogicSystem();
+		}
+
+		// The level list opens once the blur has built up (LogicSystem calls Maps_Click).
+		void MapsButton_Click( Button sender )
+		{
+			GameSystem.LogicSystem.MenuButton = sender;
+			GameSystem.LogicSystem.MapsSelect();
+		}
+
+		void BackButton_Click( Button sender )
+		{
+			GameSystem.LogicSystem.MenuSelect();
 		}
 
 		public static MainMenuWindow Instance
