@@ -110,7 +110,7 @@ public class PowerTests : IDisposable
 		Assert.Equal( "HoloMap", player.ActiveWeapon.Type.Name );
 		Assert.False( PulseShiftWindow.Cross.Visible );
 		level.Tick( 30 );
-		Assert.Equal( -20, platform.RotationOffset.ToAngles().Yaw, 1 );
+		Assert.Equal( 20, platform.RotationOffset.ToAngles().Yaw, 1 );
 		Assert.Equal( -1, logic.RechargeEnergy );
 	}
 

@@ -131,21 +131,25 @@ public class RotationTests
 	}
 
 	// After a turn about Z the player looks along world -X, where the room's +Y points back at
-	// him. IdentifyAxis turns its helper like the holo map, which shows the room as it is turned
-	// (nothing in the repo turns it, so the test does).
+	// him. IdentifyAxis turns its helper as the room is turned.
 	static TestLevel TurnedLevel()
 	{
 		TestLevel level = NewLevel();
 		Logic.RotateZ( "+" );
 		level.Tick( 94 );
 		PlayerIntellect.Instance.LookDirection = new SphereDir( MathFunctions.PI, 0 );
-		GameSystem.HoloMap.RotationOffset = level.Player.Rotation.GetInverse() * level.Room.Rotation;
 		return level;
 	}
 
 	[Fact]
 	public void IdentifyAxisNamesTheRoomAxisFacingThePlayer()
 	{
+		using( NewLevel() )
+		{
+			// Unturned, looking along world +Y (a yaw of -90: the yaw grows clockwise).
+			PlayerIntellect.Instance.LookDirection = new SphereDir( MathFunctions.PI / 2, 0 );
+			Assert.Equal( "-Y", Logic.IdentifyAxis() );
+		}
 		using var level = TurnedLevel();
 		Assert.Equal( "Y", Logic.IdentifyAxis() );
 		Assert.Null( Entities.Instance.GetByName( "AxisHelper" ) );

@@ -884,8 +884,8 @@ namespace Core
             if (AxisHelp != "" && isRotating == false && PCharacter.IsOnGround() && Rotate_enabled == true && RotationFix_tick == 0)
             {
                 // A temporary helper with six labelled markers is placed 5 units in front of the
-                // player and turned to match the holo map's global rotation. This shows which room
-                // axis faces the player. It is deleted again before returning.
+                // player and turned to match the room's rotation. This shows which room axis faces
+                // the player. It is deleted again before returning.
                 Dynamic TempCube = (Dynamic)Entities.Instance.Create("AxisHelper", Map.Instance);
                 TempCube.Position = PulseShiftWindow.GetPlayerUnit().Position + AxisLinePos;
                 TempCube.Name = "AxisHelper";
@@ -893,7 +893,7 @@ namespace Core
                 MapObject temp = (MapObject)Entities.Instance.GetByName("AxisHelper");
                 MapObject Room = (MapObject)Entities.Instance.GetByName("room");
                 GameSystem.HoloMap.GetGlobalTransform(out Vec3 Room_Pos, out Quat Room_Rot, out Vec3 Room_Scl);
-                temp.Rotation = Room_Rot;
+                temp.Rotation = Room.Rotation;
 
                 MapObjectAttachedMesh SingleCube1 = temp.GetAttachedObjectByAlias("Xplus") as MapObjectAttachedMesh;
                 MapObjectAttachedMesh SingleCube2 = temp.GetAttachedObjectByAlias("Yplus") as MapObjectAttachedMesh;

@@ -1,5 +1,6 @@
 // Stand-in for the engine's math library (Engine.MathEx): Euler angles in degrees.
-// Roll turns about X, Pitch about Y, Yaw about Z; the rotation is RotZ( Yaw ) * RotY( Pitch ) * RotX( Roll ).
+// Roll turns about X, Pitch about Y, Yaw about Z, clockwise seen from above; the rotation is
+// RotZ( -Yaw ) * RotY( Pitch ) * RotX( Roll ).
 namespace Engine.MathEx
 {
 	public struct Angles
@@ -19,7 +20,7 @@ namespace Engine.MathEx
 		{
 			Quat roll = Quat.FromAxisAngle( new Vec3( 1, 0, 0 ), MathFunctions.DegToRad( Roll ) );
 			Quat pitch = Quat.FromAxisAngle( new Vec3( 0, 1, 0 ), MathFunctions.DegToRad( Pitch ) );
-			Quat yaw = Quat.FromAxisAngle( new Vec3( 0, 0, 1 ), MathFunctions.DegToRad( Yaw ) );
+			Quat yaw = Quat.FromAxisAngle( new Vec3( 0, 0, 1 ), MathFunctions.DegToRad( -Yaw ) );
 			return yaw * pitch * roll;
 		}
 	}

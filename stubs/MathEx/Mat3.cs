@@ -44,7 +44,8 @@ namespace Engine.MathEx
 		}
 
 		// The rotation as roll (about X), pitch (about Y) and yaw (about Z) in degrees, with the
-		// matrix taken as RotZ( yaw ) * RotY( pitch ) * RotX( roll ). Expects a pure rotation.
+		// matrix taken as RotZ( -yaw ) * RotY( pitch ) * RotX( roll ): the yaw grows clockwise seen
+		// from above. Expects a pure rotation.
 		public Angles ToAngles()
 		{
 			float sinPitch = -Item0.Z;
@@ -57,13 +58,13 @@ namespace Engine.MathEx
 			if( Math.Abs( sinPitch ) < 0.99999f )
 			{
 				roll = (float)Math.Atan2( Item1.Z, Item2.Z );
-				yaw = (float)Math.Atan2( Item0.Y, Item0.X );
+				yaw = -(float)Math.Atan2( Item0.Y, Item0.X );
 			}
 			else
 			{
 				// Gimbal lock: roll and yaw turn about the same axis, so all of it goes to yaw.
 				roll = 0;
-				yaw = (float)Math.Atan2( -Item1.X, Item1.Y );
+				yaw = -(float)Math.Atan2( -Item1.X, Item1.Y );
 			}
 			return new Angles( MathFunctions.RadToDeg( roll ), MathFunctions.RadToDeg( pitch ), MathFunctions.RadToDeg( yaw ) );
 		}
