@@ -892,7 +892,6 @@ namespace Core
                 TempCube.PostCreate();
                 MapObject temp = (MapObject)Entities.Instance.GetByName("AxisHelper");
                 MapObject Room = (MapObject)Entities.Instance.GetByName("room");
-                GameSystem.HoloMap.GetGlobalTransform(out Vec3 Room_Pos, out Quat Room_Rot, out Vec3 Room_Scl);
                 temp.Rotation = Room.Rotation;
 
                 MapObjectAttachedMesh SingleCube1 = temp.GetAttachedObjectByAlias("Xplus") as MapObjectAttachedMesh;
