@@ -95,12 +95,19 @@ static class Level
 	/// </summary>
 	public static void LoadMenu()
 	{
+		LoadRoom( @"Maps\Menu\Map.map", "MenuRoom" );
+	}
+
+	// Creates the map under the name with a "room" of the type in it.
+	static Map LoadRoom( string mapName, string roomType )
+	{
 		Map map = (Map)Entities.Instance.Create( "Map", null );
-		map.VirtualFileName = @"Maps\Menu\Map.map";
+		map.VirtualFileName = mapName;
 		map.PostCreate();
-		MapObject room = (MapObject)Entities.Instance.Create( "MenuRoom", map );
+		MapObject room = (MapObject)Entities.Instance.Create( roomType, map );
 		room.Name = "room";
 		room.PostCreate();
+		return map;
 	}
 
 	/// <summary>
@@ -114,13 +121,7 @@ static class Level
 		FinishObject.HoloKeysNeed = 1;
 		GameSystem.Dynamic = true;
 
-		Map map = (Map)Entities.Instance.Create( "Map", null );
-		map.VirtualFileName = mapName;
-		map.PostCreate();
-
-		MapObject room = (MapObject)Entities.Instance.Create( "ExampleRoom", map );
-		room.Name = "room";
-		room.PostCreate();
+		Map map = LoadRoom( mapName, "ExampleRoom" );
 
 		PlayerCharacter player = (PlayerCharacter)Entities.Instance.Create( "Player", map );
 		player.Position = new Vec3( 0, 0, .9f );
