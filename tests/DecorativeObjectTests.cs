@@ -240,6 +240,15 @@ public class DecorativeObjectTests : IDisposable
 		RendererWorld.Instance.FrameRenderTime = 5;
 		Assert.Empty( SceneManager.Instance.RenderFrame( camera ) );
 		Assert.Null( near.VertexData );
+
+		// a type that sees farther keeps its batch when the check of the first type runs
+		var wide = NewType( "WideGrass", "Grass.mesh" );
+		wide.VisibilityDistance = 500;
+		wide.DestroyBatchOnDistance = true;
+		manager._AddItem( wide, new Vec3( 350, 5, 0 ), 0, 0, 0 );
+		VertexData data = Assert.Single( SceneManager.Instance.RenderFrame( camera ) ).VertexData;
+		RendererWorld.Instance.FrameRenderTime = 10;
+		Assert.Same( data, Assert.Single( SceneManager.Instance.RenderFrame( camera ) ).VertexData );
 	}
 
 	[Fact]

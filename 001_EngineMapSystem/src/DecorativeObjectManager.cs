@@ -76,7 +76,7 @@ namespace Engine.MapSystem
 		//Batch of decorative objects static meshes.
 		class BatchGroup
 		{
-			TypeItem typeItem;
+			public TypeItem typeItem;
 			
 			List<Item> items = new List<Item>( 32 );
 			bool needUpdate;
@@ -1562,6 +1562,8 @@ namespace Engine.MapSystem
 					for( int n = 0; n < initializedStaticMeshObjects.Count; n++ )
 					{
 						BatchGroup.StaticMeshObjectItem item = initializedStaticMeshObjects[ n ];
+						if( item.batchGroup.typeItem != typeItem )
+							continue;
 
 						bool destroyItem = false;
 						foreach( var camera in cachedList )
