@@ -143,6 +143,10 @@ public class GridPathFindTests : IDisposable
 		var path = new List<Vec2>();
 		Assert.True( system.DoFind( 1, new Vec2( 6.5f, 4.5f ), new Vec2( 7.5f, 5.5f ), 100, 10000, false, false, path ) );
 		Assert.Equal( new[] { new Vec2( 6.5f, 4.5f ), new Vec2( 6.5f, 5.5f ), new Vec2( 7.5f, 5.5f ) }, path );
+
+		// A line of sight along the row's cell centres is blocked by the crate's cell on it.
+		var lineIntersect = typeof( GridPathFindSystem ).GetMethod( "LineIntersect", BindingFlags.Instance | BindingFlags.NonPublic );
+		Assert.Equal( true, lineIntersect.Invoke( system, new object[] { new Vec2( 6.5f, 4.5f ), new Vec2( 8.5f, 4.5f ), 1f } ) );
 	}
 
 	[Fact]

@@ -998,9 +998,10 @@ namespace Engine
 			//side points to check depending on the unit size
 			if( neededCells <= 1 )
 			{
-				num = 2;
+				num = 3;
 				tempOffsets[ 0 ] = new Vec2( -diff.Y, diff.X ) * ( half * 1.1f );
 				tempOffsets[ 1 ] = new Vec2( -diff.Y, diff.X ) * ( -half * 1.1f );
+				tempOffsets[ 2 ] = new Vec2( 0, 0 );
 			}
 			else if( neededCells <= 2 )
 			{

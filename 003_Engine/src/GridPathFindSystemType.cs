@@ -53,7 +53,7 @@ namespace Engine
 			set { maxMotionHeight = value; }
 		}
 
-		[DefaultValue( defaultMaxMotionSlope )]
+		[DefaultValue( typeof( Degree ), "30.0f" )]
 		public Degree MaxMotionSlope
 		{
 			get { return maxMotionSlope; }
