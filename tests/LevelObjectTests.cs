@@ -291,6 +291,9 @@ public class LevelObjectTests : IDisposable
 		Assert.Equal( new[] { 3.1, 3.2, 3.3, 3.3, 3.2, 3.1, 3, 2.9, 3 }, xs );
 		Assert.InRange( playerXs[ 2 ], 3.29f, 3.31f );
 		Assert.InRange( playerXs[ 6 ], 3f, 3.15f );
+		level.Player.Position = new Vec3( 0, 0, .9f );
+		level.Tick();
+		Assert.Equal( 1, TestLevel.Handlers( platform ) );
 	}
 
 	[Fact]

@@ -181,7 +181,10 @@ public class PlatformTests : IDisposable
 		type.BaseMaterial = "Solid";
 		var platform = Place( type, under );
 
-		level.Tick( 2 );
+		// Each touch leaves the handler on the body once.
+		level.Tick();
+		Assert.Equal( 1, TestLevel.Handlers( platform ) );
+		level.Tick();
 		Assert.False( Mesh( platform ).Collision );
 		Assert.Equal( "Ghost", Material( platform ) );
 		// The player stands over it (on the floor): it waits for a new delay.
@@ -191,6 +194,11 @@ public class PlatformTests : IDisposable
 		level.Tick( 2 );
 		Assert.True( Mesh( platform ).Collision );
 		Assert.Equal( "Solid", Material( platform ) );
+		// A time warp keeps the touched platform solid with one handler on it.
+		level.Tick( 155 );
+		GameSystem.LogicSystem.TimeWarper();
+		level.Tick( 10 );
+		Assert.Equal( 1, TestLevel.Handlers( platform ) );
 	}
 
 	[Fact]
@@ -286,6 +294,7 @@ public class PlatformTests : IDisposable
 		level.Tick( 155 );
 		Assert.True( Mesh( platform ).Visible );
 		Assert.True( Mesh( platform ).Collision );
+		Assert.Equal( 1, TestLevel.Handlers( platform ) );
 		Assert.Equal( "Tile", Material( platform ) );
 		level.Player.Position = on;
 		level.Tick();
@@ -316,5 +325,6 @@ public class PlatformTests : IDisposable
 		level.Player.Position = away;
 		level.Tick();
 		Assert.Equal( 6000, player.WalkForce );
+		Assert.Equal( 1, TestLevel.Handlers( platform ) );
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using Core;
 using Engine.EntitySystem;
 using Engine.MapSystem;
@@ -78,6 +80,16 @@ public sealed class TestLevel : IDisposable
 
 		if( start )
 			GameEngineApp.Instance.ControlManager.Controls.Add( Window );
+	}
+
+	/// <summary>
+	/// How often the object's own collision handler is on the body of its first mesh.
+	/// </summary>
+	public static int Handlers( MapObject obj )
+	{
+		Body body = ( (MapObjectAttachedMesh)obj.AttachedObjects[ 0 ] ).CollisionBody;
+		var handlers = (Delegate)typeof( Body ).GetField( "Collision", BindingFlags.Instance | BindingFlags.NonPublic ).GetValue( body );
+		return handlers == null ? 0 : handlers.GetInvocationList().Count( d => d.Method.Name == "CollisionBody_Collision" );
 	}
 
 	/// <summary>

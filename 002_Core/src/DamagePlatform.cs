@@ -44,8 +44,8 @@ namespace Core
 
 				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
-				// Subscribes again on every hit, so later contacts call the handler several times.
-				attached.CollisionBody.Collision += CollisionBody_Collision;
+				// Stops listening until the cooldown ends.
+				attached.CollisionBody.Collision -= CollisionBody_Collision;
 
 				Used = true;
 
@@ -67,6 +67,7 @@ namespace Core
 				{
 					Temp = 0;
 					Used = false;
+					(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
 
 					RemoveTimer();
 				}

@@ -152,6 +152,7 @@ namespace Core
                     }
                     Ticker = -1;
                     Used = false;
+                    base_.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
                     base_.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
                     Do = false;
 
@@ -201,10 +202,10 @@ namespace Core
                 Do = Do_[GameSystem.LogicSystem.RewindIndex];
                 Used = Used_[GameSystem.LogicSystem.RewindIndex];
                 // Solid states restored from the buffers get the collision handler added again, as
-                // does the reset at the end of the cycle. Each of these adds a further
-                // subscription to the same body.
+                // does the reset at the end of the cycle, in place of one already on the body.
                 if (base_.Collision)
                 {
+                    base_.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
                     base_.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
                 }
             }

@@ -68,7 +68,7 @@ namespace Core
             if (!Used)
             {
                 MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
-                mesh.CollisionBody.Collision += CollisionBody_Collision;
+                mesh.CollisionBody.Collision -= CollisionBody_Collision;
 
                 if (Type.SwitchMaterial != "" && GameSystem.LogicSystem.TimeEnergy > 0 && !GameSystem.LogicSystem.Projection)
                 {
@@ -111,6 +111,7 @@ namespace Core
                 // One contact drains only once, so continuous standing needs repeated collision
                 // events.
                 Used = false;
+                (AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
 
                 if (Type.SwitchMaterial == "")
                 {

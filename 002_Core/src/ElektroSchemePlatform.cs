@@ -152,6 +152,7 @@ namespace Core
 
 							Ticker = -1;
 							Used = false;
+							attachedMesh.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
 							attachedMesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
 							RemoveTimer();
 						}

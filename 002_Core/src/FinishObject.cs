@@ -91,8 +91,8 @@ namespace Core
 					MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
 					attached.Collision = true;
-					// Each unlock adds another handler subscription, so refused attempts pile up
-					// duplicate calls.
+					// Each unlock adds the handler again in place of the one already there.
+					attached.CollisionBody.Collision -= CollisionBody_Collision;
 					attached.CollisionBody.Collision += CollisionBody_Collision;
 
 					RemoveTimer();

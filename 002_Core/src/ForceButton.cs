@@ -43,8 +43,7 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Adds another collision handler; calling it when one is already subscribed makes each
-		/// contact run the handler twice.
+		/// Turns collision on and adds the collision handler, in place of one already subscribed.
 		/// </summary>
 		public void AddCollision()
 		{
@@ -53,6 +52,7 @@ namespace Core
 				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
 				attached.Collision = true;
+				attached.CollisionBody.Collision -= CollisionBody_Collision;
 				attached.CollisionBody.Collision += CollisionBody_Collision;
 			}
 		}

@@ -58,7 +58,7 @@ namespace Core
 			{
 				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
-				attached.CollisionBody.Collision += CollisionBody_Collision;
+				attached.CollisionBody.Collision -= CollisionBody_Collision;
 
 				Used = true;
 			}
@@ -150,6 +150,7 @@ namespace Core
 									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].Position += PlayerOffset();
 									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset() / 10;
 									Used = false;
+									attached.CollisionBody.Collision += CollisionBody_Collision;
 								}
 							}
 
@@ -172,6 +173,7 @@ namespace Core
 									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].Position -= PlayerOffset();
 									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity -= PlayerOffset() / 10;
 									Used = false;
+									attached.CollisionBody.Collision += CollisionBody_Collision;
 								}
 							}
 							// Marks this slot so a rewind over it replays one step back.

@@ -127,7 +127,7 @@ namespace Core
                 TouchedTemp = 0;
 
                 MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
-                mesh.CollisionBody.Collision += CollisionBody_Collision;
+                mesh.CollisionBody.Collision -= CollisionBody_Collision;
 
                 Used = true;
             }
@@ -147,6 +147,7 @@ namespace Core
                 {
                     UsedTemp = 0;
                     Used = false;
+                    (AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
                 }
             }
 
@@ -173,6 +174,7 @@ namespace Core
                     mesh.Collision = true;
 
                     MapObjectAttachedMesh mesh2 = AttachedObjects[0] as MapObjectAttachedMesh;
+                    mesh2.CollisionBody.Collision -= CollisionBody_Collision;
                     mesh2.CollisionBody.Collision += CollisionBody_Collision;
                 }
 
@@ -244,6 +246,7 @@ namespace Core
                             Activated = false;
 
                             MapObjectAttachedMesh mesh2 = AttachedObjects[0] as MapObjectAttachedMesh;
+                            mesh2.CollisionBody.Collision -= CollisionBody_Collision;
                             mesh2.CollisionBody.Collision += CollisionBody_Collision;
                         }
                     }

@@ -56,7 +56,7 @@ namespace Core
 			{
 				GameSystem.LogicSystem.PreDeath();
 				MapObjectAttachedMesh attachedMesh = AttachedObjects[0] as MapObjectAttachedMesh;
-				attachedMesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
+				attachedMesh.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
 				Used = true;
 				AddTimer();
 			}
@@ -82,6 +82,7 @@ namespace Core
 				{
 					Temp = 0;
 					Used = false;
+					(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
 					RemoveTimer();
 
 				}

@@ -185,9 +185,10 @@ namespace Core
 					if (Type.Repeat)
 					{
 						// Assumes the first attached object is a mesh; the handler is added again
-						// on every repeat, on top of the one added in OnPostCreate2.
+						// on every repeat, in place of the one added in OnPostCreate2.
 						MapObjectAttachedMesh attachedMesh = AttachedObjects[0] as MapObjectAttachedMesh;
 						attachedMesh.Collision = true;
+						attachedMesh.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
 						attachedMesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
 					}
 					RemoveTimer();

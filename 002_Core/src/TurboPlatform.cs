@@ -44,8 +44,8 @@ namespace Core
 		}
 
 		/// <summary>
-		/// Each first contact subscribes the handler once more, so later contacts invoke it several
-		/// times; Used keeps only the first one effective.
+		/// The first contact takes the handler off the body; it is added again where Used is
+		/// cleared, after the boost or by a time warp.
 		/// </summary>
 		void CollisionBody_Collision(ref CollisionEvent collisionEvent)
 		{
@@ -53,7 +53,7 @@ namespace Core
 			{
 				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
-				attached.CollisionBody.Collision += CollisionBody_Collision;
+				attached.CollisionBody.Collision -= CollisionBody_Collision;
 
 				AddTimer();
 
@@ -87,6 +87,8 @@ namespace Core
 			if (GameSystem.LogicSystem.TimeWarp_temp | GameSystem.LogicSystem.TimeWarp_tempInverse)
 			{
 				Used = false;
+				(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision -= CollisionBody_Collision;
+				(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
 
 				RemoveTimer();
 			}
@@ -121,6 +123,7 @@ namespace Core
 					}
 
 					Used = false;
+					(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
 				}
 				else if (!Used)
 				{
