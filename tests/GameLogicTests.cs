@@ -216,6 +216,11 @@ public class GameLogicTests : IDisposable
 			GameSystem.Achievements.FullyArmed();
 			level.Tick( 1 );
 			Assert.Equal( 0.2f, PulseShiftWindow.Ach.ColorMultiplier.Alpha, 3 );
+			// So does one that comes while a popup is still shown.
+			level.Tick( 20 );
+			GameSystem.Achievements.SomethingGoesWrong();
+			level.Tick( 6 );
+			Assert.Equal( 1.2f, PulseShiftWindow.Ach.ColorMultiplier.Alpha, 3 );
 		}
 	}
 }

@@ -221,7 +221,11 @@ public class PlatformTests : IDisposable
 	[InlineData( typeof( RotationDamagePlatform ) )]
 	public void DamagePlatformsStartNearDeathAtMostOncePer30Ticks( Type entityClass )
 	{
-		Place( Define<LogicObjectType>( "Pt" + entityClass.Name, entityClass ), under );
+		var type = Define<LogicObjectType>( "Pt" + entityClass.Name, entityClass );
+		// The base object's materializing waits (counted while the cooldown's timer runs) end
+		// past the test: when they end, the base removes that timer.
+		type.RandomMin = type.RandomMax = 100;
+		Place( type, under );
 		LogicSystem logic = GameSystem.LogicSystem;
 		int count = Statistics.NearDeath;
 		var hits = new System.Collections.Generic.List<int>();

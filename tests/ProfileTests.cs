@@ -171,7 +171,7 @@ public class ProfileTests : IDisposable
 	{
 		Assert.Equal( EKeys.LShift, GameSystem.StringToEKey( "" ) );
 		Assert.Equal( EKeys.LShift, GameSystem.StringToEKey( null ) );
-		Assert.Equal( EKeys.NumPad0, GameSystem.StringToEKey( "NumPad9" ) );
+		Assert.Equal( EKeys.NumPad9, GameSystem.StringToEKey( "NumPad9" ) );
 		Assert.Equal( EKeys.NumPad0, GameSystem.StringToEKey( "q" ) );
 		Assert.Equal( new[] { EKeys.Q, EKeys.Num7, EKeys.NumPad8, EKeys.LeftBracket, EKeys.Back, EKeys.RControl },
 			new[] { "Q", "7", "NumPad8", "[", "Backspace", "RControl" }.Select( GameSystem.StringToEKey ).ToArray() );

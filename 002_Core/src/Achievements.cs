@@ -157,8 +157,10 @@ namespace Core
         {
             Texture texture = TextureManager.Instance.Load("Gui\\HUD\\Achievements\\" + Ach + ".png");
             PulseShiftWindow.Ach.BackTexture = texture;
-            // Alpha starts at 0 so that the fade-in in OnTick starts from invisible.
+            // Alpha and the tick count start at 0 so that the fade-in in OnTick starts from
+            // invisible, also when a popup is still shown.
             PulseShiftWindow.Ach.ColorMultiplier = new ColorValue(255, 255, 255, 0);
+            Ach_tick = 0;
             PulseShiftWindow.Ach.Visible = true;
             AddTimer();
         }

@@ -101,14 +101,14 @@ namespace Core
 
 						if (Type.ObjectAction == "flippuzzle")
 						{
+							// Every slot reads the flag as it was before the press, so all of them
+							// shift the same way.
+							bool alreadyUsed = AlreadyUsed;
 							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
 							{
 								temp.GetAttachedObjectByAlias(Type.ObjectAlias).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
-								// One AlreadyUsed flag is shared by all three slots, so with two
-								// valid slots the second one sees the state the first just toggled
-								// and moves the opposite way.
-								if (!AlreadyUsed)
+								if (!alreadyUsed)
 								{
 									temp.GetAttachedObjectByAlias(Type.ObjectAlias).PositionOffset -= Type.ObjectOffset;
 
@@ -125,7 +125,7 @@ namespace Core
 							{
 								temp.GetAttachedObjectByAlias(Type.ObjectAlias2).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
-								if (!AlreadyUsed)
+								if (!alreadyUsed)
 								{
 									temp.GetAttachedObjectByAlias(Type.ObjectAlias2).PositionOffset -= Type.ObjectOffset2;
 
@@ -142,7 +142,7 @@ namespace Core
 							{
 								temp.GetAttachedObjectByAlias(Type.ObjectAlias3).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
-								if (!AlreadyUsed)
+								if (!alreadyUsed)
 								{
 									temp.GetAttachedObjectByAlias(Type.ObjectAlias3).PositionOffset -= Type.ObjectOffset3;
 

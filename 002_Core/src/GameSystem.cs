@@ -143,7 +143,7 @@ namespace Core
 
         /// <summary>
         /// Maps a key name to EKeys by exact, case-sensitive match. Null or empty gives LShift; any
-        /// unknown name, including "NumPad9", falls back to NumPad0.
+        /// unknown name falls back to NumPad0.
         /// </summary>
         public static EKeys StringToEKey(string input)
         {
@@ -246,6 +246,8 @@ namespace Core
                 key = EKeys.NumPad7;
             if (input == "NumPad8")
                 key = EKeys.NumPad8;
+            if (input == "NumPad9")
+                key = EKeys.NumPad9;
             if (input == "Insert")
                 key = EKeys.Insert;
             if (input == "Delete")
@@ -374,11 +376,11 @@ namespace Core
 
         /// <summary>
         /// Both bounds are inclusive: max is raised by one because Random.Next excludes its upper
-        /// bound. A new Random per call, when called in quick succession, can repeat values.
+        /// bound. All calls draw from the one shared Randomizer, not from one seeded per call.
         /// </summary>
         public static int RandomNumber(int min, int max)
         {
-            System.Random rnd = new System.Random();
+            System.Random rnd = Randomizer;
             return rnd.Next(min, max + 1);
         }
 
@@ -594,18 +596,24 @@ namespace Core
             System.IO.StreamReader streamReader = new System.IO.StreamReader("./UserSettings/Profiles/" + Game.MainMenuWindow.usingProfile + "/SaveFile.dat");
             // Read order must match SaveLevelStats exactly: six unlock counters, then 203 level
             // times. A missing or bad line throws here, outside the try below, and leaves
-            // LevelTime only partly filled.
-            UnlockedLevel = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            UnlockedLevelDlc1 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            UnlockedLevelDlc2 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            UnlockedLevelDlc3 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            UnlockedLevelDlc4 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            UnlockedLevelDlc5 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-            for (int tml = 0; tml < 203; tml++)
+            // LevelTime only partly filled; the file is closed all the same.
+            try
             {
-                LevelTime.Add(int.Parse(Decrypt(streamReader.ReadLine(), pass)));
+                UnlockedLevel = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                UnlockedLevelDlc1 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                UnlockedLevelDlc2 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                UnlockedLevelDlc3 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                UnlockedLevelDlc4 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                UnlockedLevelDlc5 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
+                for (int tml = 0; tml < 203; tml++)
+                {
+                    LevelTime.Add(int.Parse(Decrypt(streamReader.ReadLine(), pass)));
+                }
             }
-            streamReader.Close();
+            finally
+            {
+                streamReader.Close();
+            }
 
 
             // Stats.dat is read inside a try so an older or shorter file just stops loading;
@@ -672,6 +680,7 @@ namespace Core
             }
             catch
             {
+                streamReader.Close();
                 return;
             }
         }

@@ -333,7 +333,7 @@ namespace Core
 					Level.AttachedObjects[0].GetGlobalTransform(out levelGlobalPos, out levelGlobalRotate, out levelGlobalScale);
 
                     Game.PulseShiftWindow.GetPlayerUnit().Position = Position + levelGlobalPos;
-                    Game.PulseShiftWindow.GetPlayerUnit().SetOldTransform(Position, Quat.Identity, new Vec3(1, 1, 1));
+                    Game.PulseShiftWindow.GetPlayerUnit().SetOldTransform(Position + levelGlobalPos, Quat.Identity, new Vec3(1, 1, 1));
 					
 					GameSystem.LogicSystem.RotationFix();
 

@@ -425,6 +425,7 @@ namespace Core
                     TimeEnergyStart();
                     Gun gun = (Gun)Entities.Instance.Create("Recharger", Map.Instance);
                     player.TakeWeapon(gun.Type);
+                    gun.SetDeleted();
                     PulseShiftWindow.Cross.Visible = true;
                     player.SetActiveWeapon(1);
                     PulseShiftWindow.Recharge.BackColor = new ColorValue(0.35f, 1f, 0.5f, 1f);

@@ -104,10 +104,12 @@ namespace Core
 
 		int RandomValue;
 		int Counter;
+		bool Activated;
 
 		protected override void OnPostCreate2( bool loaded )
 		{
 			base.OnPostCreate2(loaded);
+			Activated = Type.Activated;
 
 			if( Type.Dynamic )
 			{
@@ -131,17 +133,16 @@ namespace Core
 				if (Counter == RandomValue)
 				{
 					MapObjectAttachedMesh attachedMesh = AttachedObjects[0] as MapObjectAttachedMesh;
-					if (!Type.Activated)
+					// Each tile starts from its type's Activated and then keeps its own on/off state.
+					if (!Activated)
 					{
 						attachedMesh.MeshObject.SubObjects[0].MaterialName = Type.ActiveMaterial;
-						// Activated is stored on the type, so every tile of this type shares one
-						// on/off state.
-						Type.Activated = true;
+						Activated = true;
 					}
 					else
 					{
 						attachedMesh.MeshObject.SubObjects[0].MaterialName = Type.BaseMaterial;
-						Type.Activated = false;
+						Activated = false;
 					}
 					RandomValue = 0;
 					Counter = 0;

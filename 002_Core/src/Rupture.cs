@@ -322,7 +322,7 @@ namespace Core
             level.AttachedObjects[0].GetGlobalTransform(out point, out quat2, out scale2);
 
             ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).Position = Position + point;
-            ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).SetOldTransform(Position, Quat.Identity, new Vec3(1, 1, 1));
+            ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).SetOldTransform(Position + point, Quat.Identity, new Vec3(1, 1, 1));
 
             GameSystem.LogicSystem.RotationFix();
 

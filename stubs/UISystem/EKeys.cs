@@ -6,7 +6,7 @@ namespace Engine.UISystem
 	{
 		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
 		Num0, Num1, Num2, Num3, Num4, Num5, Num6, Num7, Num8, Num9,
-		NumPad0, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8,
+		NumPad0, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8, NumPad9,
 		Tab, Space, Enter, Back, CapsLock,
 		Insert, Delete, Home, End, PageUp, PageDown,
 		Up, Down, Left, Right,
