@@ -87,8 +87,9 @@ namespace Core
 			if (GameSystem.LogicSystem.TimeWarp_temp | GameSystem.LogicSystem.TimeWarp_tempInverse)
 			{
 				Used = false;
-				(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision -= CollisionBody_Collision;
-				(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
+				MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
+				attached.CollisionBody.Collision -= CollisionBody_Collision;
+				attached.CollisionBody.Collision += CollisionBody_Collision;
 
 				RemoveTimer();
 			}
