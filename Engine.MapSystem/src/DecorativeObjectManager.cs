@@ -64,7 +64,7 @@ namespace Engine.MapSystem
 
 		///////////////////////////////////////////////
 
-		sealed partial class WrtieTypeItemClass
+		sealed partial class WriteTypeItemClass
 		{
 			public FileWriter writer;
 			public WriteTypeItem itemToWrite;
@@ -294,11 +294,11 @@ namespace Engine.MapSystem
 				// When object positions are stored in vertices, each vertex gets 12 extra bytes,
 				// one Float3, appended after the original layout, holding the owning item's
 				// position.
-				int addIndexToPosition = -1;
+				int objectPositionOffset = -1;
 				int newVertexSize = vertexSize;
 				if( typeItem.Type.StoreObjectsPositionsInVertices )
 				{
-					addIndexToPosition = newVertexSize;
+					objectPositionOffset = newVertexSize;
 					newVertexSize += 12;
 				}
 
@@ -335,7 +335,7 @@ namespace Engine.MapSystem
 				// The native scratch buffers are static and shared by all batch groups. They only
 				// grow, so a smaller batch reuses the larger block already allocated, and
 				// OnDestroy frees them.
-				if( newVerticesSpaceNeedSize < (int)( newVertexCount * newVertexSize ) )
+				if( newVerticesSpaceNeedSize < newVertexCount * newVertexSize )
 				{
 					if( newVerticesSpace != IntPtr.Zero )
 						NativeUtils.Free( newVerticesSpace );
@@ -344,7 +344,7 @@ namespace Engine.MapSystem
 				}
 				// Indices are always staged as 32-bit ints, 4 bytes each, whatever index type the
 				// final buffer uses.
-				if( newIndicesSpaceNeedSize < (int)( newIndexCount * 4 ) )
+				if( newIndicesSpaceNeedSize < newIndexCount * 4 )
 				{
 					if( newIndicesSpace != IntPtr.Zero )
 						NativeUtils.Free( newIndicesSpace );
@@ -353,10 +353,10 @@ namespace Engine.MapSystem
 				}
 				unsafe
 				{
-					byte* newVerticesSpace2 = (byte*)newVerticesSpace.ToPointer();
-					int* newIndicesSpace2 = (int*)newIndicesSpace.ToPointer();
+					byte* newVerticesPointer = (byte*)newVerticesSpace.ToPointer();
+					int* newIndicesPointer = (int*)newIndicesSpace.ToPointer();
 
-					int newIndexOffset = 0;
+					int generatedVertexCount = 0;
 					int generatedIndexCount = 0;
 
 					if( item.transparentMaterial )
@@ -372,12 +372,12 @@ namespace Engine.MapSystem
 						Vec3 position = decorativeObject.position;
 						// Rotation maps the full ushort range onto one turn: 0 is 0 radians, and
 						// 65535 is 2*PI.
-						Mat3 rotationMatrix = Mat3.FromRotateByZ( decorativeObject.rotation * MathFunctions.PI * 2.0f / (float)ushort.MaxValue );
+						Mat3 rotationMatrix = Mat3.FromRotateByZ( decorativeObject.rotation * MathFunctions.PI * 2.0f / ushort.MaxValue );
 						// Scale maps the full ushort range linearly onto ScaleRange: 0 gives
 						// Minimum, and 65535 gives Minimum + Size(). With a range of 0.8 to 1.2, a
 						// value of 32768 gives about 1.0.
 						float scaleValue = typeItem.Type.ScaleRange.Minimum +
-							typeItem.Type.ScaleRange.Size() * ( (float)decorativeObject.scale / (float)ushort.MaxValue );
+							typeItem.Type.ScaleRange.Size() * ( (float)decorativeObject.scale / ushort.MaxValue );
 						Mat3 rotationScaleMatrix = rotationMatrix * Mat3.FromScale( new Vec3( scaleValue, scaleValue, scaleValue ) );
 
 						List<TypeItem.SubMeshItem> subMeshItems = typeItem.meshItems[ meshIndex ];
@@ -394,10 +394,10 @@ namespace Engine.MapSystem
 									// Remembers the index of this sub-mesh's first vertex inside
 									// the merged buffer, so its local indices can be shifted by
 									// that amount.
-									int newIndexOffset2 = newIndexOffset;
+									int firstVertexIndex = generatedVertexCount;
 
 									int vertexCount = vertices.Length / vertexSize;
-									byte* dstData = newVerticesSpace2 + newIndexOffset * newVertexSize;
+									byte* dstData = newVerticesPointer + generatedVertexCount * newVertexSize;
 									for( int n = 0; n < vertexCount; n++ )
 									{
 										Marshal.Copy( vertices, n * vertexSize, new IntPtr( dstData ), vertexSize );
@@ -439,32 +439,32 @@ namespace Engine.MapSystem
 											*(Vec3*)pointer = value;
 										}
 
-										if( addIndexToPosition != -1 )
+										if( objectPositionOffset != -1 )
 										{
-											byte* value = dstData + addIndexToPosition;
+											byte* value = dstData + objectPositionOffset;
 											*(Vec3*)value = decorativeObject.position;
 										}
 
 										dstData += newVertexSize;
-										newIndexOffset++;
+										generatedVertexCount++;
 									}
 
 									//add indices
 									int triangleCount = indices.Length / 3;
 									for( int n = 0; n < triangleCount; n++ )
 									{
-										int index0 = newIndexOffset2 + indices[ n * 3 + 0 ];
-										int index1 = newIndexOffset2 + indices[ n * 3 + 1 ];
-										int index2 = newIndexOffset2 + indices[ n * 3 + 2 ];
+										int index0 = firstVertexIndex + indices[ n * 3 + 0 ];
+										int index1 = firstVertexIndex + indices[ n * 3 + 1 ];
+										int index2 = firstVertexIndex + indices[ n * 3 + 2 ];
 
 										if( item.transparentMaterial )
 											item.transparentTriangles[ generatedIndexCount / 3 ] = new StaticMeshObjectItem.Triangle( generatedIndexCount / 3, index0, index1, index2 );
 
-										newIndicesSpace2[ generatedIndexCount ] = index0;
+										newIndicesPointer[ generatedIndexCount ] = index0;
 										generatedIndexCount++;
-										newIndicesSpace2[ generatedIndexCount ] = index1;
+										newIndicesPointer[ generatedIndexCount ] = index1;
 										generatedIndexCount++;
-										newIndicesSpace2[ generatedIndexCount ] = index2;
+										newIndicesPointer[ generatedIndexCount ] = index2;
 										generatedIndexCount++;
 									}
 								}
@@ -475,7 +475,7 @@ namespace Engine.MapSystem
 					// The number of vertices and indices copied must equal the totals counted in
 					// CreateStaticMeshObjects. The two passes walk the same items, meshes and
 					// buffers, so any difference means the data changed between them.
-					if( newIndexOffset != newVertexCount )
+					if( generatedVertexCount != newVertexCount )
 						Log.Fatal( "DecorativeObjectManager: BatchGroup: InitializeStaticMeshObject: generatedVertexCount != vertexCount." );
 
 					if( generatedIndexCount != newIndexCount )
@@ -717,11 +717,11 @@ namespace Engine.MapSystem
 			public void SetNeedUpdate()
 			{
 				// The needUpdate flag keeps a group from being queued twice in
-				// initializeShaderParameters. CreateStaticMeshObjects clears the flag when the
-				// rebuild actually runs, which happens in UpdateShaderParameters.
+				// batchGroupsToUpdate. CreateStaticMeshObjects clears the flag when the
+				// rebuild actually runs, which happens in UpdateBatchGroups.
 				if( !needUpdate )
 				{
-					Instance.initializeShaderParameters.Add( this );
+					Instance.batchGroupsToUpdate.Add( this );
 					needUpdate = true;
 
 					if( instance._ItemsChange != null )
@@ -933,7 +933,7 @@ namespace Engine.MapSystem
 				// and truncating toward zero. Truncation sends -0.5 and 0.5 to the same cell 0, so
 				// one is subtracted on negative axes to move negatives into their own cell: with a
 				// factor of 0.1, x = -3 gives -0.3, truncated to 0, then adjusted to -1.
-				Vec3 scaled = position * type.A();
+				Vec3 scaled = position * type.GetBatchCellFactor();
 				Vec3i ret = new Vec3i( (int)scaled.X, (int)scaled.Y, (int)scaled.Z );
 				// An exactly negative multiple of the cell size, such as x = -10 with factor 0.1,
 				// truncates to -1 and still gets one subtracted, landing in cell -2.
@@ -948,24 +948,24 @@ namespace Engine.MapSystem
 
 			BatchGroup FindOrCreateBatchGroup( Vec3 position )
 			{
-				Vec3i delta = CalculateBatchGroupPosition( position );
+				Vec3i cellPosition = CalculateBatchGroupPosition( position );
 
 				//use last accessed batch group
-				if( lastAccessedBatchGroup != null && lastAccessedBatchGroupPosition == delta )
+				if( lastAccessedBatchGroup != null && lastAccessedBatchGroupPosition == cellPosition )
 					return lastAccessedBatchGroup;
 
 				BatchGroup batchGroup;
-				if( !batchGroups.TryGetValue( delta, out batchGroup ) )
+				if( !batchGroups.TryGetValue( cellPosition, out batchGroup ) )
 				{
 					batchGroup = new BatchGroup( this );
-					batchGroups.Add( delta, batchGroup );
+					batchGroups.Add( cellPosition, batchGroup );
 					// allBatchGroupsBounds only grows. Cells that become empty stay in the
 					// dictionary and inside the bounds.
-					allBatchGroupsBounds.Add( delta );
+					allBatchGroupsBounds.Add( cellPosition );
 				}
 
 				//set last accessed batch group
-				lastAccessedBatchGroupPosition = delta;
+				lastAccessedBatchGroupPosition = cellPosition;
 				lastAccessedBatchGroup = batchGroup;
 				return batchGroup;
 			}
@@ -1204,7 +1204,7 @@ namespace Engine.MapSystem
 		static IntPtr newIndicesSpace;
 		static int newIndicesSpaceNeedSize;
 
-		List<BatchGroup> initializeShaderParameters = new List<BatchGroup>( 128 );
+		List<BatchGroup> batchGroupsToUpdate = new List<BatchGroup>( 128 );
 		List<BatchGroup.StaticMeshObjectItem> initializedStaticMeshObjects = new List<BatchGroup.StaticMeshObjectItem>( 64 );
 
 		//need for visibility checking
@@ -1279,7 +1279,7 @@ namespace Engine.MapSystem
 						{
 							// The file length must equal itemCount times itemSize exactly. For
 							// example, 100 version 2 items need 1700 bytes.
-							if( stream.Length != (int)( itemCount * itemSize ) )
+							if( stream.Length != itemCount * itemSize )
 							{
 								Log.Error( "DecorativeObjectManager: The data file \"{0}\" is broken.", dataFileName );
 								return false;
@@ -1291,9 +1291,9 @@ namespace Engine.MapSystem
 								// Reads in chunks of at most 2048 items, so the buffer stays a
 								// fixed size whatever the item count.
 								int itemReadCount = Math.Min( itemsLeft, buffer.Length / itemSize );
-								int readLength = stream.Read( buffer, 0, (int)( itemReadCount * itemSize ) );
+								int readLength = stream.Read( buffer, 0, itemReadCount * itemSize );
 
-								if( readLength != (int)( itemReadCount * itemSize ) )
+								if( readLength != itemReadCount * itemSize )
 								{
 									Log.Error( "DecorativeObjectManager: Read data from file \"{0}\" failed.", dataFileName );
 									return false;
@@ -1418,18 +1418,18 @@ namespace Engine.MapSystem
 							writer.stream = new FileStream( dataFileName, FileMode.Create );
 							try
 							{
-								WrtieTypeItemClass wrtieTypeItemClass = new WrtieTypeItemClass();
-								wrtieTypeItemClass.writer = writer;
-								wrtieTypeItemClass.itemToWrite = itemToWrite;
-								wrtieTypeItemClass.itemsInBuffer = 0;
-								typeItem.GetItems( Bounds.Cleared, wrtieTypeItemClass.WriteTypeItemMethod );
+								WriteTypeItemClass writeTypeItemClass = new WriteTypeItemClass();
+								writeTypeItemClass.writer = writer;
+								writeTypeItemClass.itemToWrite = itemToWrite;
+								writeTypeItemClass.itemsInBuffer = 0;
+								typeItem.GetItems( Bounds.Cleared, writeTypeItemClass.WriteTypeItemMethod );
 
-								if( wrtieTypeItemClass.itemsInBuffer != 0 )
+								if( writeTypeItemClass.itemsInBuffer != 0 )
 								{
 									// Writes the last, partly filled chunk. Full chunks are
 									// written by WriteTypeItemMethod during GetItems.
-									writer.stream.Write( itemToWrite.buffer, 0, (int)( wrtieTypeItemClass.itemsInBuffer * itemToWrite.itemSize ) );
-									wrtieTypeItemClass.itemsInBuffer = 0;
+									writer.stream.Write( itemToWrite.buffer, 0, writeTypeItemClass.itemsInBuffer * itemToWrite.itemSize );
+									writeTypeItemClass.itemsInBuffer = 0;
 								}
 							}
 							finally
@@ -1472,7 +1472,7 @@ namespace Engine.MapSystem
 				}
 			}
 
-			UpdateShaderParameters();
+			UpdateBatchGroups();
 		}
 
 		protected override void OnDestroy()
@@ -1507,7 +1507,7 @@ namespace Engine.MapSystem
 		{
 			base.OnRender( camera );
 
-			UpdateShaderParameters();
+			UpdateBatchGroups();
 
 			//remove disposed object from caches
 			{
@@ -1694,18 +1694,18 @@ namespace Engine.MapSystem
 			return typeItem.GetItemCount();
 		}
 
-		void UpdateShaderParameters()
+		void UpdateBatchGroups()
 		{
 			// Rebuilding is put off while the device is lost, and the queue keeps its entries
 			// until a frame where it can run.
 			if( RenderSystem.Instance.IsDeviceLost() )
 				return;
 
-			foreach( BatchGroup batchGroup in initializeShaderParameters )
+			foreach( BatchGroup batchGroup in batchGroupsToUpdate )
 			{
 				batchGroup.CreateStaticMeshObjects();
 			}
-			initializeShaderParameters.Clear();
+			batchGroupsToUpdate.Clear();
 		}
 
 		[EditorBrowsable( EditorBrowsableState.Never )]

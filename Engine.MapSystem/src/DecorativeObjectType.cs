@@ -93,7 +93,7 @@ namespace Engine.MapSystem
 		/// <summary>
 		/// The factor that turns a world position into a batch cell: one over the cell size.
 		/// </summary>
-		public float A()
+		public float GetBatchCellFactor()
 		{
 			return 1.0f / batchCellSize;
 		}

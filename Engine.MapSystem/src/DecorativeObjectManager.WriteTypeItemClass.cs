@@ -4,7 +4,7 @@ namespace Engine.MapSystem
 {
 	public partial class DecorativeObjectManager
 	{
-		sealed partial class WrtieTypeItemClass
+		sealed partial class WriteTypeItemClass
 		{
 			/// <summary>
 			/// Appends one 17-byte record (Vec3 position, ushort rotation, ushort scale, byte mesh
