@@ -26,8 +26,8 @@ namespace Engine
 		Dictionary<MapObject, Stack<Recti>> objectsRectangles = new Dictionary<MapObject, Stack<Recti>>();
 
 		List<Vec3> tempVertices = new List<Vec3>();
-		List<int> tempIndices1 = new List<int>();
-		List<int> tempIndices2 = new List<int>();
+		List<int> freeCellIndices = new List<int>();
+		List<int> busyCellIndices = new List<int>();
 
 		[FieldSerialize( "debugDraw" )]
 		[DefaultValue( false )]
@@ -49,15 +49,15 @@ namespace Engine
 
 		int[] queueCellIndices;
 
-		int[,] cellPathFinded;
+		int[,] cellSearchMark;
 
 		int[] openedCellFieldsXCoord;
 
 		int[] openedCellFieldsYCoord;
 
-		int[,] coordNodeXAdress;
+		int[,] parentCellX;
 
-		int[,] coordNodeYAdress;
+		int[,] parentCellY;
 
 		int[] moveCost;
 
@@ -66,7 +66,7 @@ namespace Engine
 		int[,] cellGValue;
 
 		Vec2i[] path;
-		int pathNodesInPathNum;
+		int pathNodeCount;
 
 		Vec2i mapSize;
 
@@ -122,20 +122,20 @@ namespace Engine
 
 			// Sizes are truncated, so a partial cell at the far edge is dropped. For example, 10.5
 			// m with FieldSize 1 gives 10 cells.
-			Vec2 mapSizeTemp3 = ( bounds.GetSize() * fieldSizeInv ).ToVec2();
-			mapSize = new Vec2i( (int)mapSizeTemp3.X, (int)mapSizeTemp3.Y );
-			offset = new Vec3( bounds.Minimum.X, bounds.Minimum.Y, bounds.Minimum.Z );
+			Vec2 cellCount = ( bounds.GetSize() * fieldSizeInv ).ToVec2();
+			mapSize = new Vec2i( (int)cellCount.X, (int)cellCount.Y );
+			offset = bounds.Minimum;
 			worldBounds = bounds;
 			// This is the largest valid index per axis, used for clamping. It stays at 0 when an
 			// axis has no cells.
 			indexSizeMinusOne = mapSize - new Vec2i( mapSize.X > 0 ? 1 : 0, mapSize.Y > 0 ? 1 : 0 );
 
 			queueCellIndices = new int[ mapSize.X * mapSize.Y + 2 ];
-			cellPathFinded = new int[ mapSize.X, mapSize.Y ];
+			cellSearchMark = new int[ mapSize.X, mapSize.Y ];
 			openedCellFieldsXCoord = new int[ mapSize.X * mapSize.Y + 2 ];
 			openedCellFieldsYCoord = new int[ mapSize.X * mapSize.Y + 2 ];
-			coordNodeXAdress = new int[ mapSize.X, mapSize.Y ];
-			coordNodeYAdress = new int[ mapSize.X, mapSize.Y ];
+			parentCellX = new int[ mapSize.X, mapSize.Y ];
+			parentCellY = new int[ mapSize.X, mapSize.Y ];
 			moveCost = new int[ mapSize.X * mapSize.Y + 2 ];
 			cellGValue = new int[ mapSize.X, mapSize.Y ];
 			heuristicMoveCost = new int[ mapSize.X * mapSize.Y + 2 ];
@@ -143,8 +143,8 @@ namespace Engine
 
 			// Clearing the vertices forces the debug mesh to be rebuilt for the new grid size.
 			tempVertices.Clear();
-			tempIndices1.Clear();
-			tempIndices2.Clear();
+			freeCellIndices.Clear();
+			busyCellIndices.Clear();
 
 			objectsRectangles.Clear();
 
@@ -325,11 +325,11 @@ namespace Engine
 			}
 		}
 
-		Recti GetTileIndicesByWorldRect( Rect A )
+		Recti GetTileIndicesByWorldRect( Rect rect )
 		{
 			//world coordinates to virtual rect coordinates
-			Vec2 start = ( A.Minimum - offset.ToVec2() ) * fieldSizeInv;
-			Vec2 end = ( A.Maximum - offset.ToVec2() ) * fieldSizeInv;
+			Vec2 start = ( rect.Minimum - offset.ToVec2() ) * fieldSizeInv;
+			Vec2 end = ( rect.Maximum - offset.ToVec2() ) * fieldSizeInv;
 
 			//convert to integer
 			Vec2i mapInt1 = new Vec2i( (int)start.X, (int)start.Y );
@@ -342,9 +342,9 @@ namespace Engine
 			return new Recti( mapInt1, mapInt2 );
 		}
 
-		Vec2i GetTileIndexByWorldPoint( Vec2 A )
+		Vec2i GetTileIndexByWorldPoint( Vec2 point )
 		{
-			var pos = ( A - offset.ToVec2() ) * fieldSizeInv;
+			var pos = ( point - offset.ToVec2() ) * fieldSizeInv;
 			Vec2i cell = new Vec2i( (int)pos.X, (int)pos.Y );
 			cell.Clamp( new Vec2i( 0, 0 ), indexSizeMinusOne );
 			return cell;
@@ -525,10 +525,10 @@ namespace Engine
 			if( tempVertices.Count == 0 )
 			{
 				tempVertices.Capacity = ( mapSize.X + 1 ) * ( mapSize.Y + 1 );
-				if( tempIndices1.Capacity < tempVertices.Capacity * 6 )
-					tempIndices1.Capacity = tempVertices.Capacity * 6;
-				if( tempIndices2.Capacity < tempVertices.Capacity * 6 )
-					tempIndices2.Capacity = tempVertices.Capacity * 6;
+				if( freeCellIndices.Capacity < tempVertices.Capacity * 6 )
+					freeCellIndices.Capacity = tempVertices.Capacity * 6;
+				if( busyCellIndices.Capacity < tempVertices.Capacity * 6 )
+					busyCellIndices.Capacity = tempVertices.Capacity * 6;
 
 				for( int y = 0; y < mapSize.Y + 1; y++ )
 				{
@@ -540,8 +540,8 @@ namespace Engine
 				}
 			}
 
-			tempIndices1.Clear();
-			tempIndices2.Clear();
+			freeCellIndices.Clear();
+			busyCellIndices.Clear();
 
 			camera.DebugGeometry.Color = new ColorValue( 1, 1, 0, 0.7f );
 
@@ -579,7 +579,7 @@ namespace Engine
 
 								// Passable cells go to the green index list and blocked ones to
 								// the red. Each cell is two triangles.
-								var tempIndices = CanPassCell( new Vec2i( x, y ) ) ? tempIndices1 : tempIndices2;
+								var tempIndices = CanPassCell( new Vec2i( x, y ) ) ? freeCellIndices : busyCellIndices;
 								tempIndices.Add( n1 );
 								tempIndices.Add( n2 );
 								tempIndices.Add( n3 );
@@ -594,9 +594,9 @@ namespace Engine
 
 			//draw green, red
 			camera.DebugGeometry.Color = new ColorValue( 0, 1, 0, 0.3f );
-			camera.DebugGeometry.AddVertexIndexBuffer( tempVertices, tempIndices1, Mat4.FromTranslate( new Vec3( 0, 0, 0.2f ) ), false, true );
+			camera.DebugGeometry.AddVertexIndexBuffer( tempVertices, freeCellIndices, Mat4.FromTranslate( new Vec3( 0, 0, 0.2f ) ), false, true );
 			camera.DebugGeometry.Color = new ColorValue( 1, 0, 0, 0.3f );
-			camera.DebugGeometry.AddVertexIndexBuffer( tempVertices, tempIndices2, Mat4.FromTranslate( new Vec3( 0, 0, 0.2f ) ), false, true );
+			camera.DebugGeometry.AddVertexIndexBuffer( tempVertices, busyCellIndices, Mat4.FromTranslate( new Vec3( 0, 0, 0.2f ) ), false, true );
 		}
 
 		[DefaultValue( false )]
@@ -632,16 +632,16 @@ namespace Engine
 		///////////////////////////////////////////////////
 
 		//Find shortest path
-		int AStar( Vec2i start, Vec2i end, int neededCells, int checkHarship, int maxChecked, bool linesDrawing )
+		int AStar( Vec2i start, Vec2i end, int neededCells, int maxFieldsDistance, int maxChecked, bool linesDrawing )
 		{
-			int countHarc1;
-			int countHarc2;
-			int n4;
-			int n5;
-			int n6;
-			int n7;
-			int ng5;
-			int nFunc;
+			int parent;
+			int smallest;
+			int currentX;
+			int currentY;
+			int neighbourX;
+			int neighbourY;
+			int openedCount;
+			int newGValue;
 			int costMove;
 			int queueIndex;
 			int openedCounter;
@@ -654,27 +654,27 @@ namespace Engine
 			if( start == end )
 				return 0;
 
-			if( !CanPassCellSquare( new Vec2i( end.X, end.Y ), neededCells ) )
+			if( !CanPassCellSquare( end, neededCells ) )
 				return 0;
 
 			//cleaning
 			if( curCounter > 1000000 )
 			{
-				for( countHarc2 = 0; countHarc2 < mapSize.Y; countHarc2++ )
-					for( countHarc1 = 0; countHarc1 < mapSize.X; countHarc1++ )
-						cellPathFinded[ countHarc1, countHarc2 ] = 0;
+				for( int y = 0; y < mapSize.Y; y++ )
+					for( int x = 0; x < mapSize.X; x++ )
+						cellSearchMark[ x, y ] = 0;
 				curCounter = 10;
 			}
 			curCounter += 2;
 
 			//opened cells are marked by curCounter - 1, closed cells by curCounter
 			openedCounter = curCounter - 1;
-			pathNodesInPathNum = 0;
+			pathNodeCount = 0;
 
 			cellGValue[ start.X, start.Y ] = 0;
-			ng5 = 1;
+			openedCount = 1;
 			// queueCellIndices is a binary min-heap on moveCost (f = g + h), stored from index 1
-			// so the children of i are 2i and 2i+1. ng5 is its size and slot 0 is never used.
+			// so the children of i are 2i and 2i+1. openedCount is its size and slot 0 is never used.
 			queueCellIndices[ 1 ] = 1;
 
 			openedCellFieldsXCoord[ 1 ] = start.X;
@@ -683,98 +683,98 @@ namespace Engine
 			do
 			{
 				//no path
-				if( ng5 == 0 )
+				if( openedCount == 0 )
 					return 0;
 
 				//Get number of the cell which has minimal summ of h and g
-				n4 = openedCellFieldsXCoord[ queueCellIndices[ 1 ] ];
-				n5 = openedCellFieldsYCoord[ queueCellIndices[ 1 ] ];
+				currentX = openedCellFieldsXCoord[ queueCellIndices[ 1 ] ];
+				currentY = openedCellFieldsYCoord[ queueCellIndices[ 1 ] ];
 
 				//Put this cell into closed cells' list
-				cellPathFinded[ n4, n5 ] = curCounter;
+				cellSearchMark[ currentX, currentY ] = curCounter;
 
-				ng5--;
+				openedCount--;
 
 				// This pops the heap root: the last entry moves to the root and sinks until
 				// neither child has a lower cost.
-				queueCellIndices[ 1 ] = queueCellIndices[ ng5 + 1 ];
-				countHarc2 = 1;
+				queueCellIndices[ 1 ] = queueCellIndices[ openedCount + 1 ];
+				smallest = 1;
 				while( true )
 				{
-					countHarc1 = countHarc2;
-					if( ( 2 * countHarc1 + 1 ) <= ng5 )
+					parent = smallest;
+					if( ( 2 * parent + 1 ) <= openedCount )
 					{
-						if( moveCost[ queueCellIndices[ countHarc1 ] ] >= moveCost[ queueCellIndices[ 2 * countHarc1 ] ] )
-							countHarc2 = 2 * countHarc1;
-						if( moveCost[ queueCellIndices[ countHarc2 ] ] >= moveCost[ queueCellIndices[ 2 * countHarc1 + 1 ] ] )
-							countHarc2 = 2 * countHarc1 + 1;
+						if( moveCost[ queueCellIndices[ parent ] ] >= moveCost[ queueCellIndices[ 2 * parent ] ] )
+							smallest = 2 * parent;
+						if( moveCost[ queueCellIndices[ smallest ] ] >= moveCost[ queueCellIndices[ 2 * parent + 1 ] ] )
+							smallest = 2 * parent + 1;
 					}
-					else if( ( 2 * countHarc1 ) <= ng5 )
-						if( moveCost[ queueCellIndices[ countHarc1 ] ] >= moveCost[ queueCellIndices[ 2 * countHarc1 ] ] )
-							countHarc2 = 2 * countHarc1;
-					if( countHarc1 == countHarc2 )
+					else if( ( 2 * parent ) <= openedCount )
+						if( moveCost[ queueCellIndices[ parent ] ] >= moveCost[ queueCellIndices[ 2 * parent ] ] )
+							smallest = 2 * parent;
+					if( parent == smallest )
 						break;
 					else
 					{
-						n6 = queueCellIndices[ countHarc1 ];
-						queueCellIndices[ countHarc1 ] = queueCellIndices[ countHarc2 ];
-						queueCellIndices[ countHarc2 ] = n6;
+						int swap = queueCellIndices[ parent ];
+						queueCellIndices[ parent ] = queueCellIndices[ smallest ];
+						queueCellIndices[ smallest ] = swap;
 					}
 				}
 
-				n7 = n5 - 1;
-				while( n7 <= n5 + 1 )
+				neighbourY = currentY - 1;
+				while( neighbourY <= currentY + 1 )
 				{
-					n6 = n4 - 1;
-					while( n6 <= n4 + 1 )
+					neighbourX = currentX - 1;
+					while( neighbourX <= currentX + 1 )
 					{
-						if( !( n6 == -1 || n7 == -1 || n6 == mapSize.X || n7 == mapSize.Y ) )
+						if( !( neighbourX == -1 || neighbourY == -1 || neighbourX == mapSize.X || neighbourY == mapSize.Y ) )
 						{
-							// checkHarship limits the search to a square of that radius, in cells,
+							// maxFieldsDistance limits the search to a square of that radius, in cells,
 							// around the start. Cells outside it are never opened.
-							if( cellPathFinded[ n6, n7 ] != curCounter &&
-								Math.Abs( n6 - start.X ) <= checkHarship &&
-								Math.Abs( n7 - start.Y ) <= checkHarship &&
-								CanPassCellSquare( new Vec2i( n6, n7 ), neededCells ) )
+							if( cellSearchMark[ neighbourX, neighbourY ] != curCounter &&
+								Math.Abs( neighbourX - start.X ) <= maxFieldsDistance &&
+								Math.Abs( neighbourY - start.Y ) <= maxFieldsDistance &&
+								CanPassCellSquare( new Vec2i( neighbourX, neighbourY ), neededCells ) )
 							{
 								// A diagonal step is refused if either side neighbour it passes
 								// between is blocked, so a route never cuts the corner of an
 								// obstacle.
-								countHarc1 = 0;
-								if( n6 == n4 - 1 )
+								bool cornerBlocked = false;
+								if( neighbourX == currentX - 1 )
 								{
-									if( n7 == n5 - 1 )
+									if( neighbourY == currentY - 1 )
 									{
-										if( !CanPassCellSquare( new Vec2i( n4 - 1, n5 ), neededCells ) ||
-											!CanPassCellSquare( new Vec2i( n4, n5 - 1 ), neededCells ) )
-											countHarc1 = 1;
+										if( !CanPassCellSquare( new Vec2i( currentX - 1, currentY ), neededCells ) ||
+											!CanPassCellSquare( new Vec2i( currentX, currentY - 1 ), neededCells ) )
+											cornerBlocked = true;
 									}
-									else if( n7 == n5 + 1 )
+									else if( neighbourY == currentY + 1 )
 									{
-										if( !CanPassCellSquare( new Vec2i( n4, n5 + 1 ), neededCells ) ||
-											!CanPassCellSquare( new Vec2i( n4 - 1, n5 ), neededCells ) )
-											countHarc1 = 1;
+										if( !CanPassCellSquare( new Vec2i( currentX, currentY + 1 ), neededCells ) ||
+											!CanPassCellSquare( new Vec2i( currentX - 1, currentY ), neededCells ) )
+											cornerBlocked = true;
 									}
 								}
-								else if( n6 == n4 + 1 )
+								else if( neighbourX == currentX + 1 )
 								{
-									if( n7 == n5 - 1 )
+									if( neighbourY == currentY - 1 )
 									{
-										if( !CanPassCellSquare( new Vec2i( n4, n5 - 1 ), neededCells ) ||
-											!CanPassCellSquare( new Vec2i( n4 + 1, n5 ), neededCells ) )
-											countHarc1 = 1;
+										if( !CanPassCellSquare( new Vec2i( currentX, currentY - 1 ), neededCells ) ||
+											!CanPassCellSquare( new Vec2i( currentX + 1, currentY ), neededCells ) )
+											cornerBlocked = true;
 									}
-									else if( n7 == n5 + 1 )
+									else if( neighbourY == currentY + 1 )
 									{
-										if( !CanPassCellSquare( new Vec2i( n4 + 1, n5 ), neededCells ) ||
-											!CanPassCellSquare( new Vec2i( n4, n5 + 1 ), neededCells ) )
-											countHarc1 = 1;
+										if( !CanPassCellSquare( new Vec2i( currentX + 1, currentY ), neededCells ) ||
+											!CanPassCellSquare( new Vec2i( currentX, currentY + 1 ), neededCells ) )
+											cornerBlocked = true;
 									}
 								}
 
-								if( countHarc1 == 0 )
+								if( !cornerBlocked )
 								{
-									if( cellPathFinded[ n6, n7 ] != openedCounter )
+									if( cellSearchMark[ neighbourX, neighbourY ] != openedCounter )
 									{
 										//limit of checked cells
 										checkedCount++;
@@ -787,10 +787,10 @@ namespace Engine
 										{
 											const float addHeight = 0.1f;
 
-											var start2 = offset.ToVec2() + new Vec2( n6 + 0.5f, n7 + 0.5f ) * Type.FieldSize;
+											var start2 = offset.ToVec2() + new Vec2( neighbourX + 0.5f, neighbourY + 0.5f ) * Type.FieldSize;
 											var start3 = new Vec3( start2.X, start2.Y, GetMotionMapHeight( start2 ) );
 
-											var end2 = offset.ToVec2() + new Vec2( n4 + 0.5f, n5 + 0.5f ) * Type.FieldSize;
+											var end2 = offset.ToVec2() + new Vec2( currentX + 0.5f, currentY + 0.5f ) * Type.FieldSize;
 											var end3 = new Vec3( end2.X, end2.Y, GetMotionMapHeight( end2 ) );
 
 											var camera = RendererWorld.Instance.DefaultCamera;
@@ -800,28 +800,28 @@ namespace Engine
 										}
 
 										nodeCounter++;
-										queueIndex = ng5 + 1;
+										queueIndex = openedCount + 1;
 										queueCellIndices[ queueIndex ] = nodeCounter;
-										openedCellFieldsXCoord[ nodeCounter ] = n6;
-										openedCellFieldsYCoord[ nodeCounter ] = n7;
+										openedCellFieldsXCoord[ nodeCounter ] = neighbourX;
+										openedCellFieldsYCoord[ nodeCounter ] = neighbourY;
 
 										//length of the path to the current cell
-										if( Math.Abs( n6 - n4 ) == 1 && Math.Abs( n7 - n5 ) == 1 )
+										if( Math.Abs( neighbourX - currentX ) == 1 && Math.Abs( neighbourY - currentY ) == 1 )
 											costMove = 14;//for diagonal steps
 										else
 											costMove = 10;
 
-										cellGValue[ n6, n7 ] = cellGValue[ n4, n5 ] + costMove;
+										cellGValue[ neighbourX, neighbourY ] = cellGValue[ currentX, currentY ] + costMove;
 
 										//distance to the target cell
-										heuristicMoveCost[ queueCellIndices[ queueIndex ] ] = 10 * ( Math.Abs( n6 - end.X ) + Math.Abs( n7 - end.Y ) );
+										heuristicMoveCost[ queueCellIndices[ queueIndex ] ] = 10 * ( Math.Abs( neighbourX - end.X ) + Math.Abs( neighbourY - end.Y ) );
 
 										//main function
-										moveCost[ queueCellIndices[ queueIndex ] ] = cellGValue[ n6, n7 ] + heuristicMoveCost[ queueCellIndices[ queueIndex ] ];
+										moveCost[ queueCellIndices[ queueIndex ] ] = cellGValue[ neighbourX, neighbourY ] + heuristicMoveCost[ queueCellIndices[ queueIndex ] ];
 
 										//parent
-										coordNodeXAdress[ n6, n7 ] = n4;
-										coordNodeYAdress[ n6, n7 ] = n5;
+										parentCellX[ neighbourX, neighbourY ] = currentX;
+										parentCellY[ neighbourX, neighbourY ] = currentY;
 
 										//insert the item into the queue
 										while( queueIndex != 1 )
@@ -829,47 +829,47 @@ namespace Engine
 											if( moveCost[ queueCellIndices[ queueIndex ] ] > moveCost[ queueCellIndices[ queueIndex / 2 ] ] )
 												break;
 
-											costMove = queueCellIndices[ queueIndex / 2 ];
+											int swap = queueCellIndices[ queueIndex / 2 ];
 											queueCellIndices[ queueIndex / 2 ] = queueCellIndices[ queueIndex ];
-											queueCellIndices[ queueIndex ] = costMove;
+											queueCellIndices[ queueIndex ] = swap;
 											queueIndex /= 2;
 										}
 
-										ng5++;
-										cellPathFinded[ n6, n7 ] = openedCounter;
+										openedCount++;
+										cellSearchMark[ neighbourX, neighbourY ] = openedCounter;
 									}
 									else
 									{
-										if( Math.Abs( n6 - n4 ) == 1 && Math.Abs( n7 - n5 ) == 1 )
+										if( Math.Abs( neighbourX - currentX ) == 1 && Math.Abs( neighbourY - currentY ) == 1 )
 											costMove = 14;//for diagonal steps
 										else
 											costMove = 10;
 
-										nFunc = cellGValue[ n4, n5 ] + costMove;
+										newGValue = cellGValue[ currentX, currentY ] + costMove;
 
 										//if crossed link found better path, then update the parent
-										if( nFunc < cellGValue[ n6, n7 ] )
+										if( newGValue < cellGValue[ neighbourX, neighbourY ] )
 										{
-											coordNodeXAdress[ n6, n7 ] = n4;
-											coordNodeYAdress[ n6, n7 ] = n5;
+											parentCellX[ neighbourX, neighbourY ] = currentX;
+											parentCellY[ neighbourX, neighbourY ] = currentY;
 
-											cellGValue[ n6, n7 ] = nFunc;
+											cellGValue[ neighbourX, neighbourY ] = newGValue;
 
 											//update the item in the queue
-											for( int index = 1; index <= ng5; index++ )
+											for( int index = 1; index <= openedCount; index++ )
 											{
-												if( openedCellFieldsXCoord[ queueCellIndices[ index ] ] == n6 && openedCellFieldsYCoord[ queueCellIndices[ index ] ] == n7 )
+												if( openedCellFieldsXCoord[ queueCellIndices[ index ] ] == neighbourX && openedCellFieldsYCoord[ queueCellIndices[ index ] ] == neighbourY )
 												{
-													moveCost[ queueCellIndices[ index ] ] = cellGValue[ n6, n7 ] + heuristicMoveCost[ queueCellIndices[ index ] ];
+													moveCost[ queueCellIndices[ index ] ] = cellGValue[ neighbourX, neighbourY ] + heuristicMoveCost[ queueCellIndices[ index ] ];
 
 													queueIndex = index;
 													while( queueIndex != 1 )
 													{
 														if( moveCost[ queueCellIndices[ queueIndex ] ] >= moveCost[ queueCellIndices[ queueIndex / 2 ] ] )
 															break;
-														costMove = queueCellIndices[ queueIndex / 2 ];
+														int swap = queueCellIndices[ queueIndex / 2 ];
 														queueCellIndices[ queueIndex / 2 ] = queueCellIndices[ queueIndex ];
-														queueCellIndices[ queueIndex ] = costMove;
+														queueCellIndices[ queueIndex ] = swap;
 														queueIndex /= 2;
 													}
 													break;
@@ -881,73 +881,73 @@ namespace Engine
 							}
 						}
 
-						n6++;
+						neighbourX++;
 					}
 
-					n7++;
+					neighbourY++;
 				}
 
-			} while( cellPathFinded[ end.X, end.Y ] != openedCounter );
+			} while( cellSearchMark[ end.X, end.Y ] != openedCounter );
 
 			//path restore
 
 			//now return as number of path cells
-			n4 = end.X;
-			n5 = end.Y;
+			currentX = end.X;
+			currentY = end.Y;
 			do
 			{
-				countHarc1 = coordNodeXAdress[ n4, n5 ];
-				n5 = coordNodeYAdress[ n4, n5 ];
-				n4 = countHarc1;
-				pathNodesInPathNum++;
+				int parentX = parentCellX[ currentX, currentY ];
+				currentY = parentCellY[ currentX, currentY ];
+				currentX = parentX;
+				pathNodeCount++;
 
-			} while( n4 != start.X || n5 != start.Y );
+			} while( currentX != start.X || currentY != start.Y );
 
 			// path[1..count] receives the cells from the first step through the end, in walking
 			// order. path[0] is left for the caller to fill with the start cell.
-			int counter = pathNodesInPathNum - 1;
+			int counter = pathNodeCount - 1;
 
-			n4 = end.X;
-			n5 = end.Y;
+			currentX = end.X;
+			currentY = end.Y;
 			do
 			{
 				//path
-				path[ counter + 1 ] = new Vec2i( n4, n5 );
+				path[ counter + 1 ] = new Vec2i( currentX, currentY );
 				counter--;
 
 				//parent
-				countHarc1 = coordNodeXAdress[ n4, n5 ];
-				n5 = coordNodeYAdress[ n4, n5 ];
-				n4 = countHarc1;
+				int parentX = parentCellX[ currentX, currentY ];
+				currentY = parentCellY[ currentX, currentY ];
+				currentX = parentX;
 
-			} while( n4 != start.X || n5 != start.Y );
+			} while( currentX != start.X || currentY != start.Y );
 
-			return pathNodesInPathNum;
+			return pathNodeCount;
 		}
 
 		//simplify constructed path. removes cells at one line.
-		int SimplifyByAStar( Vec2i start, int iCountForSimplify )
+		int SimplifyByAStar( Vec2i start, int count )
 		{
-			int j1 = 0;
+			int keptCount = 0;
 			Vec2i last = start;
 			// This keeps only the cells where the step direction changes, plus the final cell. For
 			// example, start (0,0) with path (1,0),(2,0),(2,1) keeps (2,0) and (2,1).
 			Vec2i lastDir = path[ 1 ] - start;
-			for( int n = 0; n < iCountForSimplify; n++ )
+			for( int n = 0; n < count; n++ )
 			{
 				var cur = path[ n + 1 ];
 				Vec2i dir = cur - last;
 
 				if( dir != lastDir )
 				{
-					path[ j1++ + 1 ] = last;
+					path[ keptCount++ + 1 ] = last;
 					lastDir = dir;
 				}
 				last = cur;
 			}
-			path[ j1++ + 1 ] = path[ iCountForSimplify + 1 - 1 ];
+			path[ keptCount++ + 1 ] = path[ count ];
 
-			return j1;
+			return keptCount;
 		}
 
 		//simplify constructed path. removes cells in direct line of sight.
@@ -957,7 +957,7 @@ namespace Engine
 			var lastIndex = path[ 0 ];
 			var lastPos = new Vec2( lastIndex.X + 0.5f, lastIndex.Y + 0.5f );
 
-			int j1 = 0;
+			int keptCount = 0;
 
 			for( int n = 1; n < count; n++ )
 			{
@@ -968,7 +968,7 @@ namespace Engine
 				// current cell is blocked. Everything in between is visible and is dropped.
 				if( LineIntersect( last, curPos, neededCells ) )
 				{
-					path[ j1++ ] = lastIndex;
+					path[ keptCount++ ] = lastIndex;
 					last = lastPos;
 				}
 
@@ -976,9 +976,9 @@ namespace Engine
 				lastPos = curPos;
 			}
 
-			path[ j1++ ] = lastIndex;
+			path[ keptCount++ ] = lastIndex;
 
-			return j1 - 1 + 1;
+			return keptCount;
 		}
 
 		bool LineIntersect( Vec2 start, Vec2 end, float neededCells )
@@ -990,22 +990,22 @@ namespace Engine
 
 			var diff = end - start;
 			float length = diff.NormalizeFast();
-			var step2 = diff * step;
+			var stepOffset = diff * step;
 
-			int num;
+			int pointCount;
 			var half = neededCells * 0.5f;
 
 			//side points to check depending on the unit size
 			if( neededCells <= 1 )
 			{
-				num = 3;
+				pointCount = 3;
 				tempOffsets[ 0 ] = new Vec2( -diff.Y, diff.X ) * ( half * 1.1f );
 				tempOffsets[ 1 ] = new Vec2( -diff.Y, diff.X ) * ( -half * 1.1f );
 				tempOffsets[ 2 ] = new Vec2( 0, 0 );
 			}
 			else if( neededCells <= 2 )
 			{
-				num = 3;
+				pointCount = 3;
 				tempOffsets[ 0 ] = new Vec2( -diff.Y, diff.X ) * ( half * 1.1f );
 				tempOffsets[ 1 ] = new Vec2( -diff.Y, diff.X ) * ( -half * 1.1f );
 				tempOffsets[ 2 ] = new Vec2( 0, 0 );
@@ -1021,21 +1021,21 @@ namespace Engine
 			while( n < length )
 			{
 				//multiple points intersct test
-				for( int j = 0; j < num; j++ )
+				for( int j = 0; j < pointCount; j++ )
 				{
-					var newStart20 = new Vec2i( (int)( position.X + tempOffsets[ j ].X ), (int)( position.Y + tempOffsets[ j ].Y ) );
+					var cell = new Vec2i( (int)( position.X + tempOffsets[ j ].X ), (int)( position.Y + tempOffsets[ j ].Y ) );
 					// Leaving the grid counts as blocked.
-					if( newStart20.X < 0 || newStart20.Y < 0 || newStart20.X >= mapSize.X || newStart20.Y >= mapSize.Y )
+					if( cell.X < 0 || cell.Y < 0 || cell.X >= mapSize.X || cell.Y >= mapSize.Y )
 					{
 						return true;
 					}
-					if( !CanPassCell( newStart20 ) )
+					if( !CanPassCell( cell ) )
 					{
 						return true;
 					}
 				}
 
-				position += step2;
+				position += stepOffset;
 				n += step;
 			}
 
@@ -1058,47 +1058,45 @@ namespace Engine
 				Log.Fatal( "nInternalUnitSize = 0" );
 
 			//world coordinates to virtual rect coordinates
-			var v1 = ( start - offset.ToVec2() ) * fieldSizeInv;
-			var v2 = ( end - offset.ToVec2() ) * fieldSizeInv;
+			var startInGrid = ( start - offset.ToVec2() ) * fieldSizeInv;
+			var endInGrid = ( end - offset.ToVec2() ) * fieldSizeInv;
 
 			//convert to integer
-			var start2 = new Vec2i( (int)v1.X, (int)v1.Y );
-			var end2 = new Vec2i( (int)v2.X, (int)v2.Y );
+			var startCell = new Vec2i( (int)startInGrid.X, (int)startInGrid.Y );
+			var endCell = new Vec2i( (int)endInGrid.X, (int)endInGrid.Y );
 
 			//check to border
-			if( start2.X < 0 || start2.X >= mapSize.X || start2.Y < 0 || start2.Y >= mapSize.Y )
+			if( startCell.X < 0 || startCell.X >= mapSize.X || startCell.Y < 0 || startCell.Y >= mapSize.Y )
 				return false;
-			if( end2.X < 0 || end2.X >= mapSize.X || end2.Y < 0 || end2.Y >= mapSize.Y )
+			if( endCell.X < 0 || endCell.X >= mapSize.X || endCell.Y < 0 || endCell.Y >= mapSize.Y )
 				return false;
 
 			//find path
-			int result = AStar( start2, end2, neededCells, maxFieldsDistance, maxFieldsToCheck, visualizeForDebugging );
+			int result = AStar( startCell, endCell, neededCells, maxFieldsDistance, maxFieldsToCheck, visualizeForDebugging );
 			if( result == 0 )
 				return false;
 
 			if( smooth )
 			{
 				//by direction
-				result = SimplifyByAStar( start2, result );
+				result = SimplifyByAStar( startCell, result );
 				if( result == 0 )
 					return false;
 			}
 
-			this.path[ 0 ] = start2;
+			this.path[ 0 ] = startCell;
 
 			if( smooth )
 			{
 				//by collision
-				result = SimplifyByCollision( v1, result + 1, neededCellsF );
+				result = SimplifyByCollision( startInGrid, result + 1, neededCellsF );
 				if( result == 0 )
 					return false;
 			}
 
 			for( int n = 0; n < result; n++ )
 			{
-				var pathTemp3 = new Vec2( this.path[ n ].X, this.path[ n ].Y );
-				var v6 = pathTemp3 + new Vec2( 0.5f, 0.5f );
-				var pos = v6 * Type.FieldSize + offset.ToVec2();
+				var pos = ( new Vec2( this.path[ n ].X, this.path[ n ].Y ) + new Vec2( 0.5f, 0.5f ) ) * Type.FieldSize + offset.ToVec2();
 				path.Add( pos );
 			}
 
@@ -1185,10 +1183,10 @@ namespace Engine
 
 		void DebugDrawLines( Camera camera, Vec2 start, Vec2 end )
 		{
-			var v3 = end - start;
-			float length = v3.NormalizeFast();
+			var direction = end - start;
+			float length = direction.NormalizeFast();
 
-			var step = v3 * 1;
+			var step = direction;
 			float counter = 0;
 			var position = start;
 			while( counter < length )
@@ -1211,17 +1209,16 @@ namespace Engine
 			var start = new Vec3( startPosition.X, startPosition.Y, GetMotionMapHeight( startPosition ) );
 			foreach( var pos in path )
 			{
-				var start2 = start;
-				var end2 = new Vec3( pos.X, pos.Y, GetMotionMapHeight( pos ) );
+				var end = new Vec3( pos.X, pos.Y, GetMotionMapHeight( pos ) );
 
 				const float heightAdd = 1.5f;
 				camera.DebugGeometry.Color = new ColorValue( 0, 1, 0 );
-				camera.DebugGeometry.AddArrow( end2 + new Vec3( 0, 0, heightAdd ), end2 + offsetArrow );
+				camera.DebugGeometry.AddArrow( end + new Vec3( 0, 0, heightAdd ), end + offsetArrow );
 				camera.DebugGeometry.Color = linesColor;
 
-				DebugDrawLines( camera, start2.ToVec2(), end2.ToVec2() );
+				DebugDrawLines( camera, start.ToVec2(), end.ToVec2() );
 
-				start = end2;
+				start = end;
 			}
 		}
 
@@ -1273,14 +1270,13 @@ namespace Engine
 		public Vec2 GetNearestFreePosition( Vec2 pos, float unitSize )
 		{
 			//convert radius and position to grid space
-			int counter = (int)( unitSize * fieldSizeInv + 0.99999f );
-			var cell = GetNearestFreeCell( GetTileIndexByWorldPoint( pos ), counter );
-			var cellPos = cell.ToVec2();
+			int neededCells = (int)( unitSize * fieldSizeInv + 0.99999f );
+			var cell = GetNearestFreeCell( GetTileIndexByWorldPoint( pos ), neededCells );
 			// The result is the world position of the centre of the found cell.
-			var cellPos2 = cellPos * Type.FieldSize + offset.ToVec2();
-			cellPos2.X += Type.FieldSize * 0.5f;
-			cellPos2.Y += Type.FieldSize * 0.5f;
-			return cellPos2;
+			var cellPosition = cell.ToVec2() * Type.FieldSize + offset.ToVec2();
+			cellPosition.X += Type.FieldSize * 0.5f;
+			cellPosition.Y += Type.FieldSize * 0.5f;
+			return cellPosition;
 		}
 
 		///////////////////////////////////////////////////
