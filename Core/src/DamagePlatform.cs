@@ -21,7 +21,7 @@ namespace Core
 		public DamagePlatformType Type { get { return _type; } }
 
 		private bool Used;
-		private int Temp;
+		private int Cooldown;
 
 		protected override void OnPostCreate2(bool loaded)
 		{
@@ -61,11 +61,11 @@ namespace Core
 
 			if (Used)
 			{
-				Temp++;
+				Cooldown++;
 
-				if (Temp == 30)
+				if (Cooldown == 30)
 				{
-					Temp = 0;
+					Cooldown = 0;
 					Used = false;
 					(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
 

@@ -114,34 +114,34 @@ namespace Core
 					}
 					if (Ticker == Type.ReturnIn)
 					{
-						bool Error = false;
+						bool Occupied = false;
 						// The area around the platform is scanned, 1 unit wide in X and Y and 2 in
-						// Z, for any non-static body whose shapes can touch contact group 2.
+						// Z, for any non-static body whose shapes can touch the Dynamic contact group.
 						Bounds returnBounds = new Bounds(Position);
 						returnBounds.Expand(new Vec3(1, 1, 2));
-						Body[] returnBodies = PhysicsWorld.Instance.VolumeCast(returnBounds, 6);
+						Body[] returnBodies = PhysicsWorld.Instance.VolumeCast(returnBounds, (int)ContactGroup.CastOnlyContact);
 						foreach (Body b in returnBodies)
 						{
 							if (!b.Static)
 							{
 								foreach (Shape s in b.Shapes)
 								{
-									if (PhysicsWorld.Instance.IsContactGroupsContactable(s.ContactGroup, 2))
+									if (PhysicsWorld.Instance.IsContactGroupsContactable(s.ContactGroup, (int)ContactGroup.Dynamic))
 									{
-										Error = true;
+										Occupied = true;
 										break;
 									}
 								}
-								if (Error)
+								if (Occupied)
 									break;
 							}
 						}
 						// If such a body is present, the ticker is held at ReturnIn so the check
 						// runs again next tick until the area is clear.
-						if (Error)
+						if (Occupied)
 							Ticker--;
 
-						if (!Error)
+						if (!Occupied)
 						{
 							MapObjectAttachedMesh attachedMesh = AttachedObjects[0] as MapObjectAttachedMesh;
 							attachedMesh.MeshObject.SubObjects[0].MaterialName = Type.BaseMaterial;

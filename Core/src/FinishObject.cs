@@ -20,7 +20,7 @@ namespace Core
 		public static int HoloKeysNeed;
 
 		private bool Used;
-		private int temp;
+		private int cooldown;
 
 		protected override void OnPostCreate2(bool loaded)
 		{
@@ -46,11 +46,11 @@ namespace Core
 				{
 					Vec3 pos;
 					Vec3 pos2;
-					Vec3 temp;
+					Vec3 posScale;
 					Quat posRot;
 
-					GetAttachedObjectByAlias("Obj1").GetGlobalTransform(out pos, out posRot, out temp);
-					GetAttachedObjectByAlias("Obj2").GetGlobalTransform(out pos2, out posRot, out temp);
+					GetAttachedObjectByAlias("Obj1").GetGlobalTransform(out pos, out posRot, out posScale);
+					GetAttachedObjectByAlias("Obj2").GetGlobalTransform(out pos2, out posRot, out posScale);
 
 					// Accepts entry only when Obj1 sits more than 2 units below Obj2 in world
 					// space.
@@ -81,10 +81,10 @@ namespace Core
 		{
 			if (Used)
 			{
-				temp++;
-				if (temp == 30)
+				cooldown++;
+				if (cooldown == 30)
 				{
-					temp = 0;
+					cooldown = 0;
 
 					Used = false;
 

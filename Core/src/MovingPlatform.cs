@@ -74,26 +74,26 @@ namespace Core
 
 			attached.GetGlobalTransform(out Pos, out Rot, out Sca);
 
-			Vec3 temp = Vec3.Zero;
+			Vec3 forward;
 
-			Rot.GetForward(out temp);
+			Rot.GetForward(out forward);
 
 			if (Type.XDirection != 0)
 			{
-				temp *= Type.XDirection;
+				forward *= Type.XDirection;
 			}
 
 			if (Type.YDirection != 0)
 			{
-				temp *= Type.YDirection;
+				forward *= Type.YDirection;
 			}
 
 			if (Type.ZDirection != 0)
 			{
-				temp *= Type.ZDirection;
+				forward *= Type.ZDirection;
 			}
 
-			return temp;
+			return forward;
 		}
 
 		protected override void OnTick()
@@ -115,7 +115,7 @@ namespace Core
 				{
 					if (!LogicSystem.Freezed)
 					{
-						MapObject temp = (MapObject)Entities.Instance.GetByName("room");
+						MapObject room = (MapObject)Entities.Instance.GetByName("room");
 						MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
 						if (attached.MeshObject.SubObjects[0].MaterialName != Type.SwitchMaterial && Type.SwitchMaterial != "")
@@ -123,7 +123,7 @@ namespace Core
 							attached.MeshObject.SubObjects[0].MaterialName = Type.SwitchMaterial;
 						}
 
-						MapObjectAttachedMapObject newTemp = temp.GetAttachedObjectByAlias(Type.UsedAlias) as MapObjectAttachedMapObject;
+						MapObjectAttachedMapObject moved = room.GetAttachedObjectByAlias(Type.UsedAlias) as MapObjectAttachedMapObject;
 
 						// Forward run: Length counts 0..HowManyTicks, then both branches can run
 						// on the turnaround tick.
@@ -133,7 +133,7 @@ namespace Core
 							{
 								if (Type.HowManyTicks != 0)
 								{
-									newTemp.PositionOffset += new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
+									moved.PositionOffset += new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
 								}
 
 								if (Type.HowManyTicks == Length)
@@ -147,8 +147,8 @@ namespace Core
 								// push added as velocity.
 								if (Used)
 								{
-									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].Position += PlayerOffset();
-									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset() / 10;
+									PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].Position += PlayerOffset();
+									PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset() / 10;
 									Used = false;
 									attached.CollisionBody.Collision += CollisionBody_Collision;
 								}
@@ -158,7 +158,7 @@ namespace Core
 							{
 								if (Type.HowManyTicks != 0)
 								{
-									newTemp.PositionOffset -= new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
+									moved.PositionOffset -= new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
 								}
 
 								if (Length == 0)
@@ -170,8 +170,8 @@ namespace Core
 
 								if (Used)
 								{
-									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].Position -= PlayerOffset();
-									((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity -= PlayerOffset() / 10;
+									PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].Position -= PlayerOffset();
+									PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity -= PlayerOffset() / 10;
 									Used = false;
 									attached.CollisionBody.Collision += CollisionBody_Collision;
 								}
@@ -188,7 +188,7 @@ namespace Core
 							{
 								if (Type.HowManyTicks != 0)
 								{
-									newTemp.PositionOffset -= new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
+									moved.PositionOffset -= new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
 								}
 
 								Length--;
@@ -203,7 +203,7 @@ namespace Core
 							{
 								if (Type.HowManyTicks != 0)
 								{
-									newTemp.PositionOffset += new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
+									moved.PositionOffset += new Vec3(Type.XDirection, Type.YDirection, Type.ZDirection);
 								}
 
 								Length++;

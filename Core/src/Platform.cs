@@ -113,8 +113,8 @@ namespace Core
         bool Used;
         bool Touched;
 
-        int UsedTemp;
-        int TouchedTemp;
+        int UsedTicks;
+        int TouchedTicks;
 
         void CollisionBody_Collision(ref CollisionEvent collisionEvent)
         {
@@ -124,7 +124,7 @@ namespace Core
             {
                 Touched = true;
                 // Each touch restarts the Touched window, which lasts 300 + Difficulty ticks.
-                TouchedTemp = 0;
+                TouchedTicks = 0;
 
                 MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
                 mesh.CollisionBody.Collision -= CollisionBody_Collision;
@@ -141,11 +141,11 @@ namespace Core
 
             if (Used)
             {
-                UsedTemp++;
+                UsedTicks++;
 
-                if (UsedTemp == 1)
+                if (UsedTicks == 1)
                 {
-                    UsedTemp = 0;
+                    UsedTicks = 0;
                     Used = false;
                     (AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += CollisionBody_Collision;
                 }
@@ -153,11 +153,11 @@ namespace Core
 
             if (Touched)
             {
-                TouchedTemp++;
+                TouchedTicks++;
 
-                if (TouchedTemp == 300 + GameSystem.Difficulty)
+                if (TouchedTicks == 300 + GameSystem.Difficulty)
                 {
-                    TouchedTemp = 0;
+                    TouchedTicks = 0;
                     Touched = false;
                 }
             }
@@ -173,9 +173,8 @@ namespace Core
 
                     mesh.Collision = true;
 
-                    MapObjectAttachedMesh mesh2 = AttachedObjects[0] as MapObjectAttachedMesh;
-                    mesh2.CollisionBody.Collision -= CollisionBody_Collision;
-                    mesh2.CollisionBody.Collision += CollisionBody_Collision;
+                    mesh.CollisionBody.Collision -= CollisionBody_Collision;
+                    mesh.CollisionBody.Collision += CollisionBody_Collision;
                 }
 
             }
@@ -213,15 +212,15 @@ namespace Core
 
                         Bounds bounds = new Bounds(this.Position);
                         bounds.Expand(new Vec3(1f, 1f, 2f));
-                        Body[] bodies = PhysicsWorld.Instance.VolumeCast(bounds, 6);
+                        Body[] bodies = PhysicsWorld.Instance.VolumeCast(bounds, (int)ContactGroup.CastOnlyContact);
 
-                        foreach (Body body2 in bodies)
+                        foreach (Body body in bodies)
                         {
-                            if (!body2.Static)
+                            if (!body.Static)
                             {
-                                foreach (Shape shape in body2.Shapes)
+                                foreach (Shape shape in body.Shapes)
                                 {
-                                    if (PhysicsWorld.Instance.IsContactGroupsContactable(shape.ContactGroup, 2))
+                                    if (PhysicsWorld.Instance.IsContactGroupsContactable(shape.ContactGroup, (int)ContactGroup.Dynamic))
                                     {
                                         foundDynamicBody = true;
                                         break;
@@ -245,9 +244,8 @@ namespace Core
                             mesh.Collision = true;
                             Activated = false;
 
-                            MapObjectAttachedMesh mesh2 = AttachedObjects[0] as MapObjectAttachedMesh;
-                            mesh2.CollisionBody.Collision -= CollisionBody_Collision;
-                            mesh2.CollisionBody.Collision += CollisionBody_Collision;
+                            mesh.CollisionBody.Collision -= CollisionBody_Collision;
+                            mesh.CollisionBody.Collision += CollisionBody_Collision;
                         }
                     }
 

@@ -46,7 +46,7 @@ namespace Core
 
 
 		bool Used;
-		int Temp;
+		int Cooldown;
 		/// <summary>
 		/// Calls PreDeath once per contact window and then ignores further contacts for 30 ticks.
 		/// </summary>
@@ -76,11 +76,11 @@ namespace Core
 
 			if (Used)
 			{
-				Temp++;
+				Cooldown++;
 				// 30 ticks is the lockout before the platform can damage the player again.
-				if (Temp == 30)
+				if (Cooldown == 30)
 				{
-					Temp = 0;
+					Cooldown = 0;
 					Used = false;
 					(AttachedObjects[0] as MapObjectAttachedMesh).CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
 					RemoveTimer();

@@ -21,7 +21,7 @@ namespace Core
 		private SpecialObjectType _type;
 
 		private bool Used;
-		private int temp;
+		private int delayTicks;
 
 
 		public SpecialObjectType Type
@@ -53,7 +53,7 @@ namespace Core
 				Used = true;
 				// The player's velocity is captured before the transfer and written back
 				// afterwards, so entering the portal keeps the player's momentum.
-				Vec3 temp = Game.PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity;
+				Vec3 velocity = Game.PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity;
 				SetDeleted();
 				// A counter of "0" is widened to ten digits so the Substring calls below always
 				// have ten characters to slice.
@@ -158,7 +158,7 @@ namespace Core
 				}
 				#endregion
 
-				Game.PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity = temp;
+				Game.PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity = velocity;
 			}
 			// While CrackOut is set the touch is only marked as used, so no transfer happens until
 			// OnTick clears the flag.
@@ -177,10 +177,10 @@ namespace Core
 			if (Used)
 			{
 
-				temp++;
-				if (temp == Type.Delay)
+				delayTicks++;
+				if (delayTicks == Type.Delay)
 				{
-					temp = 0;
+					delayTicks = 0;
 					Used = false;
 					if (Type.Repeat)
 					{

@@ -25,7 +25,7 @@ namespace Core
 		private bool NeedRemoveTimer;
 
 		private int RadialBlurUsed;
-		private int RadialBlurTemp;
+		private int RadialBlurStep;
 		private Vec3 Pos = Vec3.Zero;
 		private Quat Rot;
 		private Vec3 Sca = Vec3.Zero;
@@ -72,11 +72,11 @@ namespace Core
 
 			attached.GetGlobalTransform(out Pos, out Rot, out Sca);
 
-			Vec3 temp = Vec3.Zero;
+			Vec3 forward;
 
-			Rot.GetForward(out temp);
+			Rot.GetForward(out forward);
 
-			return temp * Type.Strength;
+			return forward * Type.Strength;
 		}
 
 		protected override void OnTick()
@@ -100,27 +100,27 @@ namespace Core
 				{
 					RadialBlurUsed = 0;
 
-					((MapObject)PulseShiftWindow.GetPlayerUnit()).Position += PlayerOffset();
-					((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
+					PulseShiftWindow.GetPlayerUnit().Position += PlayerOffset();
+					PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
 
 					if (!GameSystem.LogicSystem.Projection)
 					{
-						Viewport tempViewport = RendererWorld.Instance.DefaultViewport;
+						Viewport viewport = RendererWorld.Instance.DefaultViewport;
 
 						// The ramp below is overwritten right after, so the blur factor ends each
 						// boost at 0.1.
-						if (RadialBlurTemp < 4)
+						if (RadialBlurStep < 4)
 						{
-							if (RadialBlurTemp == 0)
+							if (RadialBlurStep == 0)
 								GameCommon.RadialBlurCompositorInstance.BlurFactor = 0;
 
 							GameCommon.RadialBlurCompositorInstance.BlurFactor += 0.025f;
-							RadialBlurTemp++;
+							RadialBlurStep++;
 						}
 						GameCommon.RadialBlurCompositorInstance.BlurFactor = 0.1f;
 
-						tempViewport.AddCompositor("RadialBlur");
-						tempViewport.SetCompositorEnabled("RadialBlur", true);
+						viewport.AddCompositor("RadialBlur");
+						viewport.SetCompositorEnabled("RadialBlur", true);
 					}
 
 					Used = false;
@@ -136,13 +136,13 @@ namespace Core
 					// its own second idle tick.
 					if (RadialBlurUsed == 2 & NeedRemoveTimer && !GameSystem.LogicSystem.Projection)
 					{
-						Viewport tempViewport = RendererWorld.Instance.DefaultViewport;
-						tempViewport.SetCompositorEnabled("RadialBlur", false);
-						tempViewport.RemoveCompositor("RadialBlur");
+						Viewport viewport = RendererWorld.Instance.DefaultViewport;
+						viewport.SetCompositorEnabled("RadialBlur", false);
+						viewport.RemoveCompositor("RadialBlur");
 
-						((MapObject)PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
+						PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity += PlayerOffset();
 
-						RadialBlurTemp = 0;
+						RadialBlurStep = 0;
 
 						RemoveTimer();
 					}
