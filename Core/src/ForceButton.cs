@@ -61,9 +61,7 @@ namespace Core
 		{
 			MapObjectAttachedMesh attached = AttachedObjects[0] as MapObjectAttachedMesh;
 
-			Box box = attached.GetBox();
-			Mat3 tempRot = box.Axis;
-			Angles rot = tempRot.ToAngles();
+			Angles rot = attached.GetBox().Axis.ToAngles();
 
 			// Contact counts only while the button's roll is strictly between -10 and 10 degrees.
 			if (rot.Roll < 10)
@@ -76,26 +74,26 @@ namespace Core
 						// ticks.
 						AddTimer();
 
-						MapObject temp = (MapObject)Entities.Instance.GetByName("room");
+						MapObject room = (MapObject)Entities.Instance.GetByName("room");
 
 						if (Type.ObjectAction == "flip")
 						{
-							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
+							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && room.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
 							{
 								// Half-angle form of a 180 degree turn about Z: vector part
 								// sin(90°)=1, scalar cos(90°)=0, so each press flips the target
 								// half a turn.
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 							}
 
-							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
+							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
 							{
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias2).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias2).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 							}
 
-							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
+							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
 							{
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias3).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias3).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 							}
 						}
 
@@ -104,53 +102,53 @@ namespace Core
 							// Every slot reads the flag as it was before the press, so all of them
 							// shift the same way.
 							bool alreadyUsed = AlreadyUsed;
-							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
+							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && room.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
 							{
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
 								if (!alreadyUsed)
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias).PositionOffset -= Type.ObjectOffset;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias).PositionOffset -= Type.ObjectOffset;
 
 									AlreadyUsed = true;
 								}
 								else
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias).PositionOffset += Type.ObjectOffset;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias).PositionOffset += Type.ObjectOffset;
 									AlreadyUsed = false;
 								}
 							}
 
-							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
+							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
 							{
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias2).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias2).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
 								if (!alreadyUsed)
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias2).PositionOffset -= Type.ObjectOffset2;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias2).PositionOffset -= Type.ObjectOffset2;
 
 									AlreadyUsed = true;
 								}
 								else
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias2).PositionOffset += Type.ObjectOffset2;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias2).PositionOffset += Type.ObjectOffset2;
 									AlreadyUsed = false;
 								}
 							}
 
-							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && temp.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
+							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
 							{
-								temp.GetAttachedObjectByAlias(Type.ObjectAlias3).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
+								room.GetAttachedObjectByAlias(Type.ObjectAlias3).RotationOffset *= new Quat(new Vec3(0.0f, 0.0f, MathFunctions.Sin(new Degree(180).InRadians() / 2)), MathFunctions.Cos(new Degree(180).InRadians() / 2));
 
 								if (!alreadyUsed)
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias3).PositionOffset -= Type.ObjectOffset3;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias3).PositionOffset -= Type.ObjectOffset3;
 
 									AlreadyUsed = true;
 								}
 								else
 								{
-									temp.GetAttachedObjectByAlias(Type.ObjectAlias3).PositionOffset += Type.ObjectOffset3;
+									room.GetAttachedObjectByAlias(Type.ObjectAlias3).PositionOffset += Type.ObjectOffset3;
 									AlreadyUsed = false;
 								}
 							}

@@ -365,7 +365,7 @@ namespace Core
 					GameSystem.LogicSystem.TimeWarpRecorder(true);
 
 					PlayerCharacter playerCharacter = Game.PulseShiftWindow.GetPlayerUnit() as PlayerCharacter;
-					(playerCharacter.Type as CharacterType).WalkForce = 6000;
+					playerCharacter.Type.WalkForce = 6000;
 
 					Level = (MapObject)Entities.Instance.GetByName("room");
 					if (Level.GetAttachedObjectByAlias("Holokey1") != null)

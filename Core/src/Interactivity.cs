@@ -31,20 +31,14 @@ namespace Core
 
 				//preventing taking object (for projection) if it is spawned upside down
 
-				Engine.MathEx.Box box = obj.GetBox();
-				Engine.MathEx.Mat3 mat = box.Axis;
-				Engine.MathEx.Angles angle = mat.ToAngles();
+				Engine.MathEx.Angles angle = obj.GetBox().Axis.ToAngles();
 
 				// The object only counts as upright when Roll lies between -10 and 10 degrees, and
 				// only then can it be taken, which stops keys spawned upside down from being
 				// collected.
 				if (angle.Roll < 10)
 				{
-					Engine.MathEx.Box box2 = obj.GetBox();
-					Engine.MathEx.Mat3 mat2 = box2.Axis;
-					Engine.MathEx.Angles angle2 = mat2.ToAngles();
-
-					if (angle2.Roll > -10)
+					if (angle.Roll > -10)
 					{
 						GameEntities.Character character = Game.PulseShiftWindow.GetPlayerUnit() as GameEntities.Character;
 
@@ -59,10 +53,10 @@ namespace Core
 							GameSystem.PlayFX("Collect");
 
 							//make such a holo key invisible
-							Engine.MapSystem.MapObject mapObject1 = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
+							Engine.MapSystem.MapObject room = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
 							// Keys are hidden, not removed, so the alias must exist on the "room"
 							// object or this throws.
-							mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias).Visible = false;
+							room.GetAttachedObjectByAlias(Type.ObjectAlias).Visible = false;
 						}
 						else
 							GameSystem.GameMessager("You need to be on the ground!");
@@ -82,19 +76,13 @@ namespace Core
 				Engine.MapSystem.MapObjectAttachedMesh obj = AttachedObjects[0] as Engine.MapSystem.MapObjectAttachedMesh;
 
 				//portect of taking bonuses upside down (teleported by the altar ray)
-				Engine.MathEx.Box box = obj.GetBox();
-				Engine.MathEx.Mat3 mat = box.Axis;
-				Engine.MathEx.Angles angle = mat.ToAngles();
+				Engine.MathEx.Angles angle = obj.GetBox().Axis.ToAngles();
 
 				// The same -10 to 10 Roll band as for holo keys, so bonuses turned over by the
 				// altar ray cannot be picked up.
 				if (angle.Roll < 10)
 				{
-					Engine.MathEx.Box box2 = obj.GetBox();
-					Engine.MathEx.Mat3 mat2 = box2.Axis;
-					Engine.MathEx.Angles angle2 = mat2.ToAngles();
-
-					if (angle2.Roll > -10)
+					if (angle.Roll > -10)
 					{
 						GameEntities.Character character = Game.PulseShiftWindow.GetPlayerUnit() as GameEntities.Character;
 
@@ -115,8 +103,8 @@ namespace Core
 							GameSystem.PlayFX("Collect");
 
 							//make such a bonus invisible
-							Engine.MapSystem.MapObject mapObject1 = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
-							mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias).Visible = false;
+							Engine.MapSystem.MapObject room = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
+							room.GetAttachedObjectByAlias(Type.ObjectAlias).Visible = false;
 						}
 						else
 							GameSystem.GameMessager("You need to be on the ground!");
@@ -132,27 +120,20 @@ namespace Core
 				//only from the ground
 				if (character.IsOnGround())
 				{
-					Engine.MapSystem.MapObject mapObject1 = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
+					Engine.MapSystem.MapObject room = (Engine.MapSystem.MapObject)Engine.EntitySystem.Entities.Instance.GetByName("room");
 
 					Engine.MapSystem.MapObjectAttachedMesh obj = AttachedObjects[0] as Engine.MapSystem.MapObjectAttachedMesh;
 
 					//activate only if on top of it
-					Engine.MathEx.Box box = obj.GetBox();
-					Engine.MathEx.Mat3 mat = box.Axis;
-					Engine.MathEx.Angles angle = mat.ToAngles();
+					Engine.MathEx.Angles angle = obj.GetBox().Axis.ToAngles();
 
 					if (angle.Roll < 10)
 					{
-						Engine.MathEx.Box box2 = obj.GetBox();
-						Engine.MathEx.Mat3 mat2 = box2.Axis;
-						Engine.MathEx.Angles angle2 = mat2.ToAngles();
-
-						if (angle2.Roll > -10 && Type.ObjectAction == "flip")
+						if (angle.Roll > -10 && Type.ObjectAction == "flip")
 						{
 							if (Type.SwitchMaterial != "")
 							{
-								Engine.MapSystem.MapObjectAttachedMesh obj1 = AttachedObjects[0] as Engine.MapSystem.MapObjectAttachedMesh;
-								obj1.MeshObject.SubObjects[0].MaterialName = Type.SwitchMaterial;
+								obj.MeshObject.SubObjects[0].MaterialName = Type.SwitchMaterial;
 
 								// A non-zero ObjectTick both starts the OnTick count and blocks
 								// further button and teleport use until it returns to zero. This
@@ -163,23 +144,23 @@ namespace Core
 							}
 
 							//rotate objects
-							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
+							if (Type.ObjectAlias != "" && Type.ObjectAlias != null && room.GetAttachedObjectByAlias(Type.ObjectAlias) != null)
 							{
-								Engine.MapSystem.MapObjectAttachedObject obj1 = mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias) as Engine.MapSystem.MapObjectAttachedObject;
+								Engine.MapSystem.MapObjectAttachedObject target = room.GetAttachedObjectByAlias(Type.ObjectAlias);
 								// Post-multiplies by the quaternion for a 180° turn about local Z:
 								// sin(90°)=1 and cos(90°)≈0 give roughly (0,0,1,0), so a second
 								// press returns the part to its start.
-								obj1.RotationOffset = obj1.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
+								target.RotationOffset = target.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
 							}
-							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
+							if (Type.ObjectAlias2 != "" && Type.ObjectAlias2 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias2) != null)
 							{
-								Engine.MapSystem.MapObjectAttachedObject obj1 = mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias2) as Engine.MapSystem.MapObjectAttachedObject;
-								obj1.RotationOffset = obj1.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
+								Engine.MapSystem.MapObjectAttachedObject target = room.GetAttachedObjectByAlias(Type.ObjectAlias2);
+								target.RotationOffset = target.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
 							}
-							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
+							if (Type.ObjectAlias3 != "" && Type.ObjectAlias3 != null && room.GetAttachedObjectByAlias(Type.ObjectAlias3) != null)
 							{
-								Engine.MapSystem.MapObjectAttachedObject obj1 = mapObject1.GetAttachedObjectByAlias(Type.ObjectAlias3) as Engine.MapSystem.MapObjectAttachedObject;
-								obj1.RotationOffset = obj1.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
+								Engine.MapSystem.MapObjectAttachedObject target = room.GetAttachedObjectByAlias(Type.ObjectAlias3);
+								target.RotationOffset = target.RotationOffset * new Engine.MathEx.Quat(new Engine.MathEx.Vec3(0, 0, Engine.MathEx.MathFunctions.Sin(new Engine.MathEx.Degree(180).InRadians() / 2)), Engine.MathEx.MathFunctions.Cos(new Engine.MathEx.Degree(180).InRadians() / 2));
 							}
 
 						}
@@ -195,9 +176,7 @@ namespace Core
 				Engine.MapSystem.MapObjectAttachedMesh obj = AttachedObjects[0] as Engine.MapSystem.MapObjectAttachedMesh;
 
 				//check may teleport be upside down
-				Engine.MathEx.Box box = obj.GetBox();
-				Engine.MathEx.Mat3 mat = box.Axis;
-				Engine.MathEx.Angles angle = mat.ToAngles();
+				Engine.MathEx.Angles angle = obj.GetBox().Axis.ToAngles();
 
 				if (angle.Roll < 10)
 				{

@@ -226,9 +226,9 @@ namespace Core
 
 				// Comparing squared lengths avoids a square root. With the threshold at 4, a
 				// relative speed of 5 gives 25 > 16 and plays, while 3 gives 9 and does not.
-				bool speedTreshold = velocityDelta.LengthSqr() > soundPlayMinSpeed * soundPlayMinSpeed;
+				bool speedThreshold = velocityDelta.LengthSqr() > soundPlayMinSpeed * soundPlayMinSpeed;
 
-				if( speedTreshold && !GameSystem.LogicSystem.Projection )
+				if( speedThreshold && !GameSystem.LogicSystem.Projection )
 				{
 					SoundPlay3D( "Sounds\\Fx\\Step" + GameSystem.RandomNumber( 1, 8 ) + ".ogg", 0.5f, false );
 					// The cooldown is static. The timer is added once, on whichever object first
@@ -350,7 +350,7 @@ namespace Core
 			// A recorded turn at this slot still lets a warp undo it even when energy has run out.
 			if( !LogicSystem.TimeFreeze && ( allow || RewindEnergy[ GameSystem.LogicSystem.RewindIndex ] ) && !LogicSystem.Freezed )
 			{
-				MapObject map = (MapObject)Entities.Instance.GetByName( "room" );
+				MapObject room = (MapObject)Entities.Instance.GetByName( "room" );
 
 
 				MapObjectAttachedMesh attachedMesh = AttachedObjects[ 0 ] as MapObjectAttachedMesh;
@@ -360,7 +360,7 @@ namespace Core
 					attachedMesh.MeshObject.SubObjects[ 0 ].MaterialName = Type.SwitchMaterial;
 				}
 
-				MapObjectAttachedMapObject attached = map.GetAttachedObjectByAlias( Type.UsedAlias ) as MapObjectAttachedMapObject;
+				MapObjectAttachedMapObject attached = room.GetAttachedObjectByAlias( Type.UsedAlias ) as MapObjectAttachedMapObject;
 
 				if( !GameSystem.LogicSystem.TimeWarp_temp && !GameSystem.LogicSystem.TimeWarp_tempInverse && allow )
 				{

@@ -111,16 +111,16 @@ namespace Core
             }
 
             Vec3 point;
-            Quat quat2;
-            Vec3 scale2;
+            Quat rotation;
+            Vec3 scale;
 
             // The player position is stored relative to the first attachment's global position. If
             // that attachment moves, the player is restored to the same spot relative to it.
-            Level.AttachedObjects[0].GetGlobalTransform(out point, out quat2, out scale2);
+            Level.AttachedObjects[0].GetGlobalTransform(out point, out rotation, out scale);
 
             // For example, with the player at (10,5,2) and the attachment at (8,5,0), the value
             // stored is (2,0,0).
-            Position = ((MapObject)player).Position - point;
+            Position = player.Position - point;
 
             LevelPosition = Level.Position;
 
@@ -311,18 +311,18 @@ namespace Core
             // changes when the fix sees the new transforms.
             GameSystem.LogicSystem.RotationFix();
 
-            ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).PhysicsModel.Bodies[0].LinearVelocity *= Vec3.Zero;            
+            Game.PulseShiftWindow.GetPlayerUnit().PhysicsModel.Bodies[0].LinearVelocity *= Vec3.Zero;            
 
             Vec3 point;
-            Quat quat2;
-            Vec3 scale2;
+            Quat rotation;
+            Vec3 scale;
 
             // The first attachment's transform is re-read after the offsets are restored. This
             // makes the saved relative position resolve against the restored layout.
-            level.AttachedObjects[0].GetGlobalTransform(out point, out quat2, out scale2);
+            level.AttachedObjects[0].GetGlobalTransform(out point, out rotation, out scale);
 
-            ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).Position = Position + point;
-            ((MapObject)Game.PulseShiftWindow.GetPlayerUnit()).SetOldTransform(Position + point, Quat.Identity, new Vec3(1, 1, 1));
+            Game.PulseShiftWindow.GetPlayerUnit().Position = Position + point;
+            Game.PulseShiftWindow.GetPlayerUnit().SetOldTransform(Position + point, Quat.Identity, new Vec3(1, 1, 1));
 
             GameSystem.LogicSystem.RotationFix();
 
