@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Security.Cryptography;
-using Engine; using Engine.MapSystem; using Engine.UISystem; using Engine.EntitySystem; using Engine.MapSystem; using Engine.PhysicsSystem;
+using Engine; using Engine.MapSystem; using Engine.UISystem; using Engine.EntitySystem; using Engine.PhysicsSystem;
 using Engine.Renderer; using Engine.SoundSystem; using Engine.MathEx; using Engine.FileSystem;
 
 namespace Core
@@ -380,8 +380,7 @@ namespace Core
         /// </summary>
         public static int RandomNumber(int min, int max)
         {
-            System.Random rnd = Randomizer;
-            return rnd.Next(min, max + 1);
+            return Randomizer.Next(min, max + 1);
         }
 
         /// <summary>
@@ -480,7 +479,7 @@ namespace Core
 
             // Pads the stats file with 26 "0" lines after Bg3d. The loader never reads them, so
             // new fields can be added here while older files still load.
-            for (int letsmark = 0; letsmark < 26; letsmark++)
+            for (int line = 0; line < 26; line++)
             {
                 streamWriter.WriteLine(Encrypt("0", pass));
             }
@@ -511,7 +510,7 @@ namespace Core
                 streamWriter.WriteLine(Encrypt("0", pass));
             }
 			}
-            for (int mlpstr = 0; mlpstr < 203; mlpstr++)
+            for (int Lvl = 0; Lvl < 203; Lvl++)
             {
 				if(Game.MainMenuWindow.usingProfile == "ProfileAlpha" || Game.MainMenuWindow.usingProfile == "ProfileBeta")
 				{
@@ -581,7 +580,7 @@ namespace Core
 
             // SaveDefault writes 30 trailing zeros here and SaveLevelStats writes 26 after its
             // named fields. Both files reach the same total line count.
-            for (int letsmark = 0; letsmark < 30; letsmark++)
+            for (int line = 0; line < 30; line++)
             {
                 streamWriter.WriteLine(Encrypt("0", pass));
             }
@@ -605,7 +604,7 @@ namespace Core
                 UnlockedLevelDlc3 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
                 UnlockedLevelDlc4 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
                 UnlockedLevelDlc5 = int.Parse(Decrypt(streamReader.ReadLine(), pass));
-                for (int tml = 0; tml < 203; tml++)
+                for (int Lvl = 0; Lvl < 203; Lvl++)
                 {
                     LevelTime.Add(int.Parse(Decrypt(streamReader.ReadLine(), pass)));
                 }

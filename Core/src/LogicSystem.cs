@@ -125,7 +125,6 @@ namespace Core
         //Freeze Time
         public void TimeFreezer()
         {
-            bool value = true;
             if (TimeFreeze == false)
             {
                 if (TimeEnergy != 0)
@@ -169,7 +168,7 @@ namespace Core
 
                     PulseShiftWindow.FreezeTime.BackColor = new ColorValue(0.35f, 1f, 0.5f, 1f);
                 }
-            }else if( TimeFreeze == value )
+            }else if( TimeFreeze == true )
             {
                 ParticleFreeze(false);
                 TimeFreeze = false;
@@ -357,7 +356,6 @@ namespace Core
         //Low Gravity
         public void LowGravity()
         {
-            bool value = true;
             if (LGravity == false)
             {
                 if (TimeEnergy != 0)
@@ -370,7 +368,7 @@ namespace Core
                     PulseShiftWindow.LowGravity.BackColor = new ColorValue(0.35f, 1f, 0.5f, 1f);
                 }
             }
-            else if (LGravity == value)
+            else if (LGravity == true)
             {
                 PhysicsWorld.Instance.Gravity = new Vec3(0, 0, -10);
                 LGravity = false;
@@ -384,7 +382,6 @@ namespace Core
         //Visualize
         public void Visualize()
         {
-            bool value = true;
             Viewport viewport = RendererWorld.Instance.DefaultViewport;
             if (Visualizer == false)
             {
@@ -400,7 +397,7 @@ namespace Core
                     PulseShiftWindow.Visualize.BackColor = new ColorValue(0.35f, 1f, 0.5f, 1f);
                 }
             }
-            else if (Visualizer == value)
+            else if (Visualizer == true)
             {
                 Visualizer = false;
                 TimeEnergyEnd();
@@ -412,7 +409,6 @@ namespace Core
         //Recharger System
         public void Recharge()
         {
-            bool value = true;
             PlayerCharacter player = PulseShiftWindow.GetPlayerUnit() as PlayerCharacter;
             if (Recharger == false)
             {
@@ -431,7 +427,7 @@ namespace Core
                     PulseShiftWindow.Recharge.BackColor = new ColorValue(0.35f, 1f, 0.5f, 1f);
                 }
             }
-            else if (Recharger == value)
+            else if (Recharger == true)
             {
                 // Starts a 90-tick cooldown. OnTick counts RechargeTick from 1 up to 90 and then
                 // sets RechargeEnergy back to -1, and only then can the recharger be used again.
@@ -442,7 +438,7 @@ namespace Core
                 player.SetActiveWeapon(0);
                 // Switching back to weapon 0 happens before this line, because HoloMap is read
                 // from the weapon that is now active.
-                GameSystem.HoloMap = ((MapObject)player.ActiveWeapon).GetAttachedObjectByAlias("HoloMap") as MapObjectAttachedMesh;
+                GameSystem.HoloMap = player.ActiveWeapon.GetAttachedObjectByAlias("HoloMap") as MapObjectAttachedMesh;
                 GameSystem.HoloMap.PositionOffset = new Vec3(1, 0, 2);
                 GameSystem.HoloMap.ScaleOffset = new Vec3(0, 0, 0);
                 GameSystem.HoloMap.Visible = false;
@@ -457,7 +453,6 @@ namespace Core
         //Project
         public void Project()
         {
-            bool value = true;
             // ProjectionTick is 10 while the end-of-projection blur fades out. Until the fade has
             // counted down to 0, the toggle is ignored in both directions.
             if (ProjectionTick == 0)
@@ -489,7 +484,7 @@ namespace Core
                             GameSystem.Achievements.FullyArmed();
                     }
                 }
-                else if (Projection == value)
+                else if (Projection == true)
                 {
                     Projection = false;
                     // The player is moved back to where the projection started. The old transform
@@ -783,51 +778,51 @@ namespace Core
             // rewind code in OnTick.
             if (input == "x")
             {
-                string variable = Zplus;
+                string label = Zplus;
                 Zplus = Yplus;
                 Yplus = Zminus;
                 Zminus = Yminus;
-                Yminus = (string)variable;
+                Yminus = label;
             }
             if (input == "-x")
             {
-                string variable = Zplus;
+                string label = Zplus;
                 Zplus = Yminus;
                 Yminus = Zminus;
                 Zminus = Yplus;
-                Yplus = (string)variable;
+                Yplus = label;
             }
             if (input == "y")
             {
-                string variable = Zplus;
+                string label = Zplus;
                 Zplus = Xminus;
                 Xminus = Zminus;
                 Zminus = Xplus;
-                Xplus = (string)variable;
+                Xplus = label;
             }
             if (input == "-y")
             {
-                string variable = Zplus;
+                string label = Zplus;
                 Zplus = Xplus;
                 Xplus = Zminus;
                 Zminus = Xminus;
-                Xminus = (string)variable;
+                Xminus = label;
             }
             if (input == "z")
             {
-                string variable = Xplus;
+                string label = Xplus;
                 Xplus = Yminus;
                 Yminus = Xminus;
                 Xminus = Yplus;
-                Yplus = (string)variable;
+                Yplus = label;
             }
             if (input == "-z")
             {
-                string variable = Xplus;
+                string label = Xplus;
                 Xplus = Yplus;
                 Yplus = Xminus;
                 Xminus = Yminus;
-                Yminus = (string)variable;
+                Yminus = label;
             }
             // The offset is applied before the player is moved to the origin. The player must go
             // to the origin as well, or the room and the player would no longer be aligned.
@@ -891,21 +886,21 @@ namespace Core
                 TempCube.Position = PulseShiftWindow.GetPlayerUnit().Position + AxisLinePos;
                 TempCube.Name = "AxisHelper";
                 TempCube.PostCreate();
-                MapObject temp = (MapObject)Entities.Instance.GetByName("AxisHelper");
-                MapObject Room = (MapObject)Entities.Instance.GetByName("room");
-                temp.Rotation = Room.Rotation;
+                MapObject helper = (MapObject)Entities.Instance.GetByName("AxisHelper");
+                MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                helper.Rotation = room.Rotation;
 
-                MapObjectAttachedMesh SingleCube1 = temp.GetAttachedObjectByAlias("Xplus") as MapObjectAttachedMesh;
-                MapObjectAttachedMesh SingleCube2 = temp.GetAttachedObjectByAlias("Yplus") as MapObjectAttachedMesh;
-                MapObjectAttachedMesh SingleCube3 = temp.GetAttachedObjectByAlias("Zplus") as MapObjectAttachedMesh;
-                MapObjectAttachedMesh SingleCube4 = temp.GetAttachedObjectByAlias("Xminus") as MapObjectAttachedMesh;
-                MapObjectAttachedMesh SingleCube5 = temp.GetAttachedObjectByAlias("Yminus") as MapObjectAttachedMesh;
-                MapObjectAttachedMesh SingleCube6 = temp.GetAttachedObjectByAlias("Zminus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube1 = helper.GetAttachedObjectByAlias("Xplus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube2 = helper.GetAttachedObjectByAlias("Yplus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube3 = helper.GetAttachedObjectByAlias("Zplus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube4 = helper.GetAttachedObjectByAlias("Xminus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube5 = helper.GetAttachedObjectByAlias("Yminus") as MapObjectAttachedMesh;
+                MapObjectAttachedMesh SingleCube6 = helper.GetAttachedObjectByAlias("Zminus") as MapObjectAttachedMesh;
 
                 // The distance along the facing direction is signed. The smallest value below 30
                 // wins, and when values tie, the later checks in the order X, -X, Y, -Y, Z, -Z
                 // decide. If every distance is 30 or more, the yaw-band result is kept.
-                float smalestDistance = 30f;
+                float smallestDistance = 30f;
                 float X_Distance, X_Distance2, Y_Distance, Y_Distance2, Z_Distance, Z_Distance2;
 
 
@@ -957,30 +952,30 @@ namespace Core
                 if (AxisHelp == "-X") Z_Distance2 = -dist.X;
                 if (AxisHelp == "-Y") Z_Distance2 = -dist.Y;
 
-                if (X_Distance < smalestDistance)
-                    smalestDistance = X_Distance;
-                if (X_Distance2 < smalestDistance)
-                    smalestDistance = X_Distance2;
-                if (Y_Distance < smalestDistance)
-                    smalestDistance = Y_Distance;
-                if (Y_Distance2 < smalestDistance)
-                    smalestDistance = Y_Distance2;
-                if (Z_Distance < smalestDistance)
-                    smalestDistance = Z_Distance;
-                if (Z_Distance2 < smalestDistance)
-                    smalestDistance = Z_Distance2;
+                if (X_Distance < smallestDistance)
+                    smallestDistance = X_Distance;
+                if (X_Distance2 < smallestDistance)
+                    smallestDistance = X_Distance2;
+                if (Y_Distance < smallestDistance)
+                    smallestDistance = Y_Distance;
+                if (Y_Distance2 < smallestDistance)
+                    smallestDistance = Y_Distance2;
+                if (Z_Distance < smallestDistance)
+                    smallestDistance = Z_Distance;
+                if (Z_Distance2 < smallestDistance)
+                    smallestDistance = Z_Distance2;
 
-                if (smalestDistance == X_Distance)
+                if (smallestDistance == X_Distance)
                     AxisHelp = "X";
-                if (smalestDistance == X_Distance2)
+                if (smallestDistance == X_Distance2)
                     AxisHelp = "-X";
-                if (smalestDistance == Y_Distance)
+                if (smallestDistance == Y_Distance)
                     AxisHelp = "Y";
-                if (smalestDistance == Y_Distance2)
+                if (smallestDistance == Y_Distance2)
                     AxisHelp = "-Y";
-                if (smalestDistance == Z_Distance)
+                if (smallestDistance == Z_Distance)
                     AxisHelp = "Z";
-                if (smalestDistance == Z_Distance2)
+                if (smallestDistance == Z_Distance2)
                     AxisHelp = "-Z";
 
                 TempCube.SetDeleted();
@@ -1328,56 +1323,56 @@ namespace Core
                 if (TimeWarp_tick_temp != -1)
                 {
                     TimeWarpNextUse--;
-                    MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
+                    MapObject room = (MapObject)Entities.Instance.GetByName("room");
                     RotateX_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].X;
                     RotateY_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Y;
                     RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Z;
-                    rooom.SetTransform(rooom.Position, RoomRotation[TimeWarp_tick_temp], rooom.Scale);
+                    room.SetTransform(room.Position, RoomRotation[TimeWarp_tick_temp], room.Scale);
                     // The sentinel (1000, 1000, 1000) marks a frame in which no room turn began.
                     // Only frames that stored a real OldOffset move the attached objects back by
                     // that offset and reverse the axis relabelling.
                     if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
                     {
-                        for (int i = 0; i < rooom.AttachedObjects.Length; i++)
+                        for (int i = 0; i < room.AttachedObjects.Length; i++)
                         {
-                            rooom.AttachedObjects[i].PositionOffset = rooom.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
+                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
                         }
                         string RotationInput = PlayerPosition[TimeWarp_tick_temp].OldRotation;
                         if (RotationInput == "-x")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Yplus;
                             Yplus = Zminus;
                             Zminus = Yminus;
-                            Yminus = (string)variable;
+                            Yminus = label;
                         }
                         if (RotationInput == "x")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Yminus;
                             Yminus = Zminus;
                             Zminus = Yplus;
-                            Yplus = (string)variable;
+                            Yplus = label;
                         }
                         if (RotationInput == "-y")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Xminus;
                             Xminus = Zminus;
                             Zminus = Xplus;
-                            Xplus = (string)variable;
+                            Xplus = label;
                         }
                         if (RotationInput == "y")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Xplus;
                             Xplus = Zminus;
                             Zminus = Xminus;
-                            Xminus = (string)variable;
+                            Xminus = label;
                         }
                         if (RotationInput == "-z")
                         {
-                            string variable = Xplus;
+                            string label = Xplus;
                             Xplus = Yminus;
                             Yminus = Xminus;
                             // The six branches that follow undo the axis relabelling done in
@@ -1389,15 +1384,15 @@ namespace Core
                             // room after a rewind, and SpawnObject and later turns use the wrong
                             // axes.
                             Xminus = Yplus;
-                            Yplus = (string)variable;
+                            Yplus = label;
                         }
                         if (RotationInput == "z")
                         {
-                            string variable = Xplus;
+                            string label = Xplus;
                             Xplus = Yplus;
                             Yplus = Xminus;
                             Xminus = Yminus;
-                            Yminus = (string)variable;
+                            Yminus = label;
                         }
                     }
                     PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_tick_temp].LookDir);
@@ -1437,65 +1432,65 @@ namespace Core
                 if (TimeWarp_tick_temp >= TimeWarp_tick)
                 {
                     TimeWarpNextUse--;
-                    MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
+                    MapObject room = (MapObject)Entities.Instance.GetByName("room");
                     RotateX_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].X;
                     RotateY_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Y;
                     RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Z;
-                    rooom.SetTransform(rooom.Position, RoomRotation[TimeWarp_tick_temp], rooom.Scale);
+                    room.SetTransform(room.Position, RoomRotation[TimeWarp_tick_temp], room.Scale);
                     if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
                     {
-                        for (int i = 0; i < rooom.AttachedObjects.Length; i++)
+                        for (int i = 0; i < room.AttachedObjects.Length; i++)
                         {
-                            rooom.AttachedObjects[i].PositionOffset = rooom.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
+                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
                         }
                         string RotationInput = PlayerPosition[TimeWarp_tick_temp].OldRotation;
                         if (RotationInput == "-x")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Yplus;
                             Yplus = Zminus;
                             Zminus = Yminus;
-                            Yminus = (string)variable;
+                            Yminus = label;
                         }
                         if (RotationInput == "x")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Yminus;
                             Yminus = Zminus;
                             Zminus = Yplus;
-                            Yplus = (string)variable;
+                            Yplus = label;
                         }
                         if (RotationInput == "-y")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Xminus;
                             Xminus = Zminus;
                             Zminus = Xplus;
-                            Xplus = (string)variable;
+                            Xplus = label;
                         }
                         if (RotationInput == "y")
                         {
-                            string variable = Zplus;
+                            string label = Zplus;
                             Zplus = Xplus;
                             Xplus = Zminus;
                             Zminus = Xminus;
-                            Xminus = (string)variable;
+                            Xminus = label;
                         }
                         if (RotationInput == "-z")
                         {
-                            string variable = Xplus;
+                            string label = Xplus;
                             Xplus = Yminus;
                             Yminus = Xminus;
                             Xminus = Yplus;
-                            Yplus = (string)variable;
+                            Yplus = label;
                         }
                         if (RotationInput == "z")
                         {
-                            string variable = Xplus;
+                            string label = Xplus;
                             Xplus = Yplus;
                             Yplus = Xminus;
                             Xminus = Yminus;
-                            Yminus = (string)variable;
+                            Yminus = label;
                         }
                     }
                     PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_tick_temp].LookDir);
@@ -1555,12 +1550,12 @@ namespace Core
             {
                 if (RotateX_tick < 91)
                 {
-                    MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
+                    MapObject room = (MapObject)Entities.Instance.GetByName("room");
                     // Builds a quaternion for a rotation of RotateCoef degrees about the local
                     // axis, using sin(θ/2) and cos(θ/2). Multiplying on the right applies the step
                     // in the room's own frame.
-                    Quat cubex = new Quat(new Vec3(MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2), 0f, 0f), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
-                    rooom.Rotation *= cubex;
+                    Quat rotationStep = new Quat(new Vec3(MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2), 0f, 0f), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
+                    room.Rotation *= rotationStep;
                     RotateX_tick += RotateCoef;
                 }
                 else
@@ -1573,9 +1568,9 @@ namespace Core
 
             if (RotateX_tick < 0 && TimeFreeze == false && RotateX_tick != 0)
             {
-                MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
-                Quat cubex = new Quat(new Vec3(MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2), 0f, 0f), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
-                rooom.Rotation *= cubex;
+                MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                Quat rotationStep = new Quat(new Vec3(MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2), 0f, 0f), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
+                room.Rotation *= rotationStep;
                 RotateX_tick += RotateCoef;
                 if (RotateX_tick == 0)
                 {
@@ -1588,9 +1583,9 @@ namespace Core
             {
                 if (RotateY_tick < 91)
                 {
-                    MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
-                    Quat cubex = new Quat(new Vec3(0f, MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2), 0f), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
-                    rooom.Rotation *= cubex;
+                    MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                    Quat rotationStep = new Quat(new Vec3(0f, MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2), 0f), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
+                    room.Rotation *= rotationStep;
                     RotateY_tick += RotateCoef;
                 }
                 else
@@ -1603,9 +1598,9 @@ namespace Core
 
             if (RotateY_tick < 0 && TimeFreeze == false && RotateY_tick != 0)
             {
-                MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
-                Quat cubex = new Quat(new Vec3(0f, MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2), 0f), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
-                rooom.Rotation *= cubex;
+                MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                Quat rotationStep = new Quat(new Vec3(0f, MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2), 0f), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
+                room.Rotation *= rotationStep;
                 RotateY_tick += RotateCoef;
                 if (RotateY_tick == 0)
                 {
@@ -1618,9 +1613,9 @@ namespace Core
             {
                 if (RotateZ_tick < 91)
                 {
-                    MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
-                    Quat cubex = new Quat(new Vec3(0f, 0f, MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2)), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
-                    rooom.Rotation *= cubex;
+                    MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                    Quat rotationStep = new Quat(new Vec3(0f, 0f, MathFunctions.Sin(new Degree(-RotateCoef).InRadians() / 2)), MathFunctions.Cos(new Degree(-RotateCoef).InRadians() / 2));
+                    room.Rotation *= rotationStep;
                     RotateZ_tick += RotateCoef;
                 }
                 else
@@ -1633,9 +1628,9 @@ namespace Core
 
             if (RotateZ_tick < 0 && TimeFreeze == false && RotateZ_tick != 0)
             {
-                MapObject rooom = (MapObject)Entities.Instance.GetByName("room");
-                Quat cubex = new Quat(new Vec3(0f, 0f, MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2)), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
-                rooom.Rotation *= cubex;
+                MapObject room = (MapObject)Entities.Instance.GetByName("room");
+                Quat rotationStep = new Quat(new Vec3(0f, 0f, MathFunctions.Sin(new Degree(RotateCoef).InRadians() / 2)), MathFunctions.Cos(new Degree(RotateCoef).InRadians() / 2));
+                room.Rotation *= rotationStep;
                 RotateZ_tick += RotateCoef;
                 if (RotateZ_tick == 0)
                 {
@@ -1796,7 +1791,7 @@ namespace Core
                 // While projecting, the radial blur centre drifts by a random step of -2 to 2 /
                 // 250 on each axis every tick. The projection end puts the centre back at (0.5,
                 // 0.5).
-                GameCommon.RadialBlurCompositorInstance.Center += new Vec2( (float)GameSystem.RandomNumber( -2, 2), (float)GameSystem.RandomNumber( -2, 2 )) / 250;
+                GameCommon.RadialBlurCompositorInstance.Center += new Vec2( GameSystem.RandomNumber( -2, 2), GameSystem.RandomNumber( -2, 2 )) / 250;
                 if (TimeEnergy <= 0)
                 {
                     Project();
