@@ -14,11 +14,11 @@ namespace Core
     public class DisappearPlatform : LogicObject
     {
         int Ticker = -1;
-        int[] Rewind = new int[150];
+        int[] TickerRewind = new int[150];
         bool[] Visibility = new bool[150];
         bool[] Collision = new bool[150];
-        bool[] Do_ = new bool[150];
-        bool[] Used_ = new bool[150];
+        bool[] DoRewind = new bool[150];
+        bool[] UsedRewind = new bool[150];
         string[] Material1 = new string[150];
         string[] Material2 = new string[150];
         DisappearPlatformType _type;
@@ -41,9 +41,9 @@ namespace Core
             // without this length check.
             if (AttachedObjects.Length > 0)
             {
-                MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                base_.Collision = true;
-                base_.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
+                MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                mesh.Collision = true;
+                mesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
             }
         }
         
@@ -69,29 +69,29 @@ namespace Core
                 Ticker++;
                 if (Ticker == Type.BeginIn)
                 {
-                    MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                    base_.MeshObject.SubObjects[0].MaterialName = Type.ActiveMaterial;
+                    MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                    mesh.MeshObject.SubObjects[0].MaterialName = Type.ActiveMaterial;
                     // An empty BaseMaterial2 means the mesh is treated as having only one
                     // sub-object, and the second one is then never touched.
                     if (Type.BaseMaterial2 != "")
                     {
-                        base_.MeshObject.SubObjects[1].MaterialName = Type.ActiveMaterial;
+                        mesh.MeshObject.SubObjects[1].MaterialName = Type.ActiveMaterial;
                     }
                 }
                 if (Type.DisappearIn == 1 && Ticker == 1)
                 {
-                    MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                    base_.Visible = false;
-                    base_.Collision = false;
+                    MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                    mesh.Visible = false;
+                    mesh.Collision = false;
                 }
                 // The vanish delay grows with difficulty. For example, with DisappearIn 60 and
                 // Difficulty 2, the platform vanishes at tick 62. A DisappearIn of 1 skips the
                 // difficulty and vanishes at tick 1.
                 if (Type.DisappearIn != 1 && Ticker == Type.DisappearIn + GameSystem.Difficulty)
                 {
-                    MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                    base_.Visible = false;
-                    base_.Collision = false;
+                    MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                    mesh.Visible = false;
+                    mesh.Collision = false;
                 }
                 // Once the return tick is reached, a dynamic body standing in the platform's
                 // column holds the countdown there: stepping Ticker back one means this same check
@@ -105,11 +105,11 @@ namespace Core
                     Bounds b = new Bounds(Position);
                     b.Expand(new Vec3(1, 1, 2));
                     Body[] column = PhysicsWorld.Instance.VolumeCast(b, (int)ContactGroup.CastOnlyContact);
-                        foreach (Body b2 in column)
+                        foreach (Body body in column)
                         {
-                            if (b2.Static == false)
+                            if (body.Static == false)
                             {
-                                foreach (Shape s in b2.Shapes)
+                                foreach (Shape s in body.Shapes)
                                 {
                                     if (PhysicsWorld.Instance.IsContactGroupsContactable(s.ContactGroup, (int)ContactGroup.Dynamic))
                                     {
@@ -129,31 +129,31 @@ namespace Core
                     }
                     if (!Player)
                     {
-                        MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                        base_.MeshObject.SubObjects[0].MaterialName = Type.ActiveMaterial;
+                        MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                        mesh.MeshObject.SubObjects[0].MaterialName = Type.ActiveMaterial;
                         if (Type.BaseMaterial2 != "")
                         {
-                            base_.MeshObject.SubObjects[1].MaterialName = Type.ActiveMaterial;
+                            mesh.MeshObject.SubObjects[1].MaterialName = Type.ActiveMaterial;
                         }
-                        base_.Visible = true;
-                        base_.Collision = true;
+                        mesh.Visible = true;
+                        mesh.Collision = true;
                     }
                 }
                 // Thirty ticks after the return, the platform takes its base materials back and
                 // the cycle resets so it can be triggered again.
                 if (Ticker ==  Type.ReturnIn + 30 + GameSystem.Difficulty )
                 {
-                    MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                    base_.Collision = true;
-                    base_.MeshObject.SubObjects[0].MaterialName = Type.BaseMaterial;
+                    MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                    mesh.Collision = true;
+                    mesh.MeshObject.SubObjects[0].MaterialName = Type.BaseMaterial;
                     if (Type.BaseMaterial2 != "")
                     {
-                        base_.MeshObject.SubObjects[1].MaterialName = Type.BaseMaterial2;
+                        mesh.MeshObject.SubObjects[1].MaterialName = Type.BaseMaterial2;
                     }
                     Ticker = -1;
                     Used = false;
-                    base_.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
-                    base_.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
+                    mesh.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
+                    mesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
                     Do = false;
 
                 }
@@ -163,19 +163,19 @@ namespace Core
             // RewindIndex must stay within 0 to 149.
             if (!GameSystem.LogicSystem.TimeWarp_temp && !GameSystem.LogicSystem.TimeWarp_tempInverse)
             {
-                MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                Rewind[GameSystem.LogicSystem.RewindIndex] = Ticker;
+                MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                TickerRewind[GameSystem.LogicSystem.RewindIndex] = Ticker;
                 if (Materialized == true)
                 {
-                    Collision[GameSystem.LogicSystem.RewindIndex] = base_.Collision;
-                    Visibility[GameSystem.LogicSystem.RewindIndex] = base_.Visible;
-                    Material1[GameSystem.LogicSystem.RewindIndex] = base_.MeshObject.SubObjects[0].MaterialName;
+                    Collision[GameSystem.LogicSystem.RewindIndex] = mesh.Collision;
+                    Visibility[GameSystem.LogicSystem.RewindIndex] = mesh.Visible;
+                    Material1[GameSystem.LogicSystem.RewindIndex] = mesh.MeshObject.SubObjects[0].MaterialName;
                     if (Type.BaseMaterial2 != "")
                     {
-                        Material2[GameSystem.LogicSystem.RewindIndex] = base_.MeshObject.SubObjects[1].MaterialName;
+                        Material2[GameSystem.LogicSystem.RewindIndex] = mesh.MeshObject.SubObjects[1].MaterialName;
                     }
-                    Do_[GameSystem.LogicSystem.RewindIndex] = Do;
-                    Used_[GameSystem.LogicSystem.RewindIndex] = Used;
+                    DoRewind[GameSystem.LogicSystem.RewindIndex] = Do;
+                    UsedRewind[GameSystem.LogicSystem.RewindIndex] = Used;
                 }
                 else
                 {
@@ -190,23 +190,23 @@ namespace Core
             }
             if (GameSystem.LogicSystem.TimeWarp_temp || GameSystem.LogicSystem.TimeWarp_tempInverse)
             {
-                MapObjectAttachedMesh base_ = AttachedObjects[0] as MapObjectAttachedMesh;
-                Ticker = Rewind[GameSystem.LogicSystem.RewindIndex];
-                base_.Collision = Collision[GameSystem.LogicSystem.RewindIndex];
-                base_.Visible = Visibility[GameSystem.LogicSystem.RewindIndex];
-                base_.MeshObject.SubObjects[0].MaterialName = Material1[GameSystem.LogicSystem.RewindIndex];
+                MapObjectAttachedMesh mesh = AttachedObjects[0] as MapObjectAttachedMesh;
+                Ticker = TickerRewind[GameSystem.LogicSystem.RewindIndex];
+                mesh.Collision = Collision[GameSystem.LogicSystem.RewindIndex];
+                mesh.Visible = Visibility[GameSystem.LogicSystem.RewindIndex];
+                mesh.MeshObject.SubObjects[0].MaterialName = Material1[GameSystem.LogicSystem.RewindIndex];
                 if (Type.BaseMaterial2 != "")
                 {
-                  base_.MeshObject.SubObjects[1].MaterialName = Material2[GameSystem.LogicSystem.RewindIndex];
+                  mesh.MeshObject.SubObjects[1].MaterialName = Material2[GameSystem.LogicSystem.RewindIndex];
                 }
-                Do = Do_[GameSystem.LogicSystem.RewindIndex];
-                Used = Used_[GameSystem.LogicSystem.RewindIndex];
+                Do = DoRewind[GameSystem.LogicSystem.RewindIndex];
+                Used = UsedRewind[GameSystem.LogicSystem.RewindIndex];
                 // Solid states restored from the buffers get the collision handler added again, as
                 // does the reset at the end of the cycle, in place of one already on the body.
-                if (base_.Collision)
+                if (mesh.Collision)
                 {
-                    base_.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
-                    base_.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
+                    mesh.CollisionBody.Collision -= new Body.CollisionDelegate(CollisionBody_Collision);
+                    mesh.CollisionBody.Collision += new Body.CollisionDelegate(CollisionBody_Collision);
                 }
             }
         }
