@@ -43,7 +43,7 @@ namespace Core
         private int TimeWarp_tick = 0;
         public bool TimeWarp_temp = false;
         public bool TimeWarp_tempInverse = false;
-        private int TimeWarp_tick_temp = 0;
+        private int TimeWarp_replayTick = 0;
         public int TimeWarpNextUse = 0;
         public static bool Freezed = false;
         public int RewindIndex = 0;
@@ -297,7 +297,7 @@ namespace Core
                         // Playback starts one slot behind the write index, which is the most
                         // recent recorded frame. When TimeWarp_tick is 0 this gives -1, and the
                         // first tick then goes straight to the wrap into the inverse phase.
-                        TimeWarp_tick_temp = TimeWarp_tick - 1;
+                        TimeWarp_replayTick = TimeWarp_tick - 1;
                         TimeWarp_temp = true;
                         EngineApp.Instance.TimeScale = 2;
                         Engine.SoundSystem.SoundWorld.Instance.MasterChannelGroup.Pitch = 2f;
@@ -348,7 +348,7 @@ namespace Core
                 {
                     TimeWarp_temp = false;
                     TimeWarp_tempInverse = true;
-                    TimeWarp_tick_temp = TimeWarp_tick - 1;
+                    TimeWarp_replayTick = TimeWarp_tick - 1;
                 }
 	        }
         }
@@ -1320,24 +1320,24 @@ namespace Core
             // then 149..40, for 150 frames in all.
             if (TimeWarp_temp)
             {
-                if (TimeWarp_tick_temp != -1)
+                if (TimeWarp_replayTick != -1)
                 {
                     TimeWarpNextUse--;
                     MapObject room = (MapObject)Entities.Instance.GetByName("room");
-                    RotateX_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].X;
-                    RotateY_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Y;
-                    RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Z;
-                    room.SetTransform(room.Position, RoomRotation[TimeWarp_tick_temp], room.Scale);
+                    RotateX_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].X;
+                    RotateY_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].Y;
+                    RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].Z;
+                    room.SetTransform(room.Position, RoomRotation[TimeWarp_replayTick], room.Scale);
                     // The sentinel (1000, 1000, 1000) marks a frame in which no room turn began.
                     // Only frames that stored a real OldOffset move the attached objects back by
                     // that offset and reverse the axis relabelling.
-                    if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
+                    if (PlayerPosition[TimeWarp_replayTick].UseOldOffset != new Vec3(1000, 1000, 1000))
                     {
                         for (int i = 0; i < room.AttachedObjects.Length; i++)
                         {
-                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
+                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_replayTick].UseOldOffset;
                         }
-                        string RotationInput = PlayerPosition[TimeWarp_tick_temp].OldRotation;
+                        string RotationInput = PlayerPosition[TimeWarp_replayTick].OldRotation;
                         if (RotationInput == "-x")
                         {
                             string label = Zplus;
@@ -1395,13 +1395,13 @@ namespace Core
                             Yminus = label;
                         }
                     }
-                    PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_tick_temp].LookDir);
-                    Freezed = PlayerPosition[TimeWarp_tick_temp].Freezed;
-                    PulseShiftWindow.GetPlayerUnit().Position = PlayerPosition[TimeWarp_tick_temp].Position;
-                    if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
+                    PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_replayTick].LookDir);
+                    Freezed = PlayerPosition[TimeWarp_replayTick].Freezed;
+                    PulseShiftWindow.GetPlayerUnit().Position = PlayerPosition[TimeWarp_replayTick].Position;
+                    if (PlayerPosition[TimeWarp_replayTick].UseOldOffset != new Vec3(1000, 1000, 1000))
                         PulseShiftWindow.GetPlayerUnit().SetOldTransform(PulseShiftWindow.GetPlayerUnit().Position, PulseShiftWindow.GetPlayerUnit().Rotation, new Vec3(1, 1, 1));
-                    RewindIndex = TimeWarp_tick_temp;
-                    TimeWarp_tick_temp--;
+                    RewindIndex = TimeWarp_replayTick;
+                    TimeWarp_replayTick--;
                     if (GameWindow.fov < 100)
                         GameWindow.fov += 5;
                     // During the last 40 replayed frames, time scale and pitch drop by 0.025 per
@@ -1419,7 +1419,7 @@ namespace Core
                     // inverse phase then continues with the older frames stored above the write
                     // index.
                     TimeWarp_temp = false;
-                    TimeWarp_tick_temp = 149;
+                    TimeWarp_replayTick = 149;
                     TimeWarp_tempInverse = true;
                 }
             }
@@ -1429,21 +1429,21 @@ namespace Core
             // from the current state.
             if (TimeWarp_tempInverse)
             {
-                if (TimeWarp_tick_temp >= TimeWarp_tick)
+                if (TimeWarp_replayTick >= TimeWarp_tick)
                 {
                     TimeWarpNextUse--;
                     MapObject room = (MapObject)Entities.Instance.GetByName("room");
-                    RotateX_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].X;
-                    RotateY_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Y;
-                    RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_tick_temp].Z;
-                    room.SetTransform(room.Position, RoomRotation[TimeWarp_tick_temp], room.Scale);
-                    if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
+                    RotateX_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].X;
+                    RotateY_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].Y;
+                    RotateZ_tick = (int)RoomRotationBuffer[TimeWarp_replayTick].Z;
+                    room.SetTransform(room.Position, RoomRotation[TimeWarp_replayTick], room.Scale);
+                    if (PlayerPosition[TimeWarp_replayTick].UseOldOffset != new Vec3(1000, 1000, 1000))
                     {
                         for (int i = 0; i < room.AttachedObjects.Length; i++)
                         {
-                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_tick_temp].UseOldOffset;
+                            room.AttachedObjects[i].PositionOffset = room.AttachedObjects[i].PositionOffset - PlayerPosition[TimeWarp_replayTick].UseOldOffset;
                         }
-                        string RotationInput = PlayerPosition[TimeWarp_tick_temp].OldRotation;
+                        string RotationInput = PlayerPosition[TimeWarp_replayTick].OldRotation;
                         if (RotationInput == "-x")
                         {
                             string label = Zplus;
@@ -1493,13 +1493,13 @@ namespace Core
                             Yminus = label;
                         }
                     }
-                    PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_tick_temp].LookDir);
-                    Freezed = PlayerPosition[TimeWarp_tick_temp].Freezed;
-                    PulseShiftWindow.GetPlayerUnit().Position = PlayerPosition[TimeWarp_tick_temp].Position;
-                    if (PlayerPosition[TimeWarp_tick_temp].UseOldOffset != new Vec3(1000, 1000, 1000))
+                    PlayerIntellect.Instance.LookDirection = new SphereDir(PlayerPosition[TimeWarp_replayTick].LookDir);
+                    Freezed = PlayerPosition[TimeWarp_replayTick].Freezed;
+                    PulseShiftWindow.GetPlayerUnit().Position = PlayerPosition[TimeWarp_replayTick].Position;
+                    if (PlayerPosition[TimeWarp_replayTick].UseOldOffset != new Vec3(1000, 1000, 1000))
                         PulseShiftWindow.GetPlayerUnit().SetOldTransform(PulseShiftWindow.GetPlayerUnit().Position, PulseShiftWindow.GetPlayerUnit().Rotation, new Vec3(1, 1, 1));
-                    RewindIndex = TimeWarp_tick_temp;
-                    TimeWarp_tick_temp--;
+                    RewindIndex = TimeWarp_replayTick;
+                    TimeWarp_replayTick--;
                     if (GameWindow.fov < 100)
                         GameWindow.fov += 2;
                     if (TimeWarpNextUse <= 40)
