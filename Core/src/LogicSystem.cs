@@ -904,7 +904,7 @@ namespace Core
                 float X_Distance, X_Distance2, Y_Distance, Y_Distance2, Z_Distance, Z_Distance2;
 
 
-                SingleCube1.GetGlobalTransform(out Vec3 pos, out Quat Rot, out Vec3 Scl);
+                SingleCube1.GetGlobalTransform(out Vec3 pos, out _, out _);
                 Vec3 dist = PlayerPos - pos;
                 X_Distance = dist.X;
                 if (AxisHelp == "X") X_Distance = dist.X;
@@ -912,7 +912,7 @@ namespace Core
                 if (AxisHelp == "-X") X_Distance = -dist.X;
                 if (AxisHelp == "-Y") X_Distance = -dist.Y;
 
-                SingleCube4.GetGlobalTransform(out Vec3 pos2, out Quat Rot2, out Vec3 Scl2);
+                SingleCube4.GetGlobalTransform(out Vec3 pos2, out _, out _);
                 dist = PlayerPos - pos2;
                 X_Distance2 = dist.X;
                 if (AxisHelp == "X") X_Distance2 = dist.X;
@@ -920,7 +920,7 @@ namespace Core
                 if (AxisHelp == "-X") X_Distance2 = -dist.X;
                 if (AxisHelp == "-Y") X_Distance2 = -dist.Y;
 
-                SingleCube2.GetGlobalTransform(out Vec3 pos3, out Quat Rot3, out Vec3 Scl3);
+                SingleCube2.GetGlobalTransform(out Vec3 pos3, out _, out _);
                 dist = PlayerPos - pos3;
                 Y_Distance = dist.X;
                 if (AxisHelp == "X") Y_Distance = dist.X;
@@ -928,7 +928,7 @@ namespace Core
                 if (AxisHelp == "-X") Y_Distance = -dist.X;
                 if (AxisHelp == "-Y") Y_Distance = -dist.Y;
 
-                SingleCube5.GetGlobalTransform(out Vec3 pos4, out Quat Rot4, out Vec3 Scl4);
+                SingleCube5.GetGlobalTransform(out Vec3 pos4, out _, out _);
                 dist = PlayerPos - pos4;
                 Y_Distance2 = dist.X;
                 if (AxisHelp == "X") Y_Distance2 = dist.X;
@@ -936,7 +936,7 @@ namespace Core
                 if (AxisHelp == "-X") Y_Distance2 = -dist.X;
                 if (AxisHelp == "-Y") Y_Distance2 = -dist.Y;
 
-                SingleCube3.GetGlobalTransform(out Vec3 pos5, out Quat Rot5, out Vec3 Scl5);
+                SingleCube3.GetGlobalTransform(out Vec3 pos5, out _, out _);
                 dist = PlayerPos - pos5;
                 Z_Distance = dist.X;
                 if (AxisHelp == "X") Z_Distance = dist.X;
@@ -944,7 +944,7 @@ namespace Core
                 if (AxisHelp == "-X") Z_Distance = -dist.X;
                 if (AxisHelp == "-Y") Z_Distance = -dist.Y;
 
-                SingleCube6.GetGlobalTransform(out Vec3 pos6, out Quat Rot6, out Vec3 Scl6);
+                SingleCube6.GetGlobalTransform(out Vec3 pos6, out _, out _);
                 dist = PlayerPos - pos6;
                 Z_Distance2 = dist.X;
                 if (AxisHelp == "X") Z_Distance2 = dist.X;
